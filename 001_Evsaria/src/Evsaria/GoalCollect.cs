@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Evsaria
+{
+	/// <summary>
+	/// Empty placeholder type with no members.
+	/// </summary>
+	public class GoalCollect
+	{
+	}
+}

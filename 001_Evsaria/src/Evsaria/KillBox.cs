@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Evsaria
+{
+///! @addtogroup PlayerToy
+///! @{
+[ExecuteInEditMode]
+public class KillBox : Dogbone {
+
+}
+///! @}
+}

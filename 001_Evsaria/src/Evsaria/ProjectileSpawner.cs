@@ -1,0 +1,86 @@
+using UnityEngine;
+using System;
+
+
+namespace Evsaria {
+	/// <summary>
+	/// Keeps up to m_DesiredNumToSpawn projectiles alive, replacing each one that dies with the
+	/// same style.
+	/// </summary>
+	public class ProjectileSpawner : MonoBehaviour {
+		
+		//--------------------------------------------------------------------------------
+		// Unity serialized variables
+		[SerializeField]
+		private GameObject m_PrefabEmp;
+
+		[SerializeField]
+		private int m_DesiredNumToSpawn = 1;
+
+		//--------------------------------------------------------------------------------
+		// counters & timers
+		private int m_NumSpawned;
+
+		//--------------------------------------------------------------------------------
+		// functions
+		void OnEnable() {
+			Game.ShowingBoardEvent += HandleShowingBoardEvent;
+			Game.ResetEvent += HandleGameResetEvent;
+			Projectile.DiedEvent += HandleProjectileDiedEvent;
+		}
+
+
+		//--------------------------------------------------------------------------------
+		void OnDisable() {
+			Game.ShowingBoardEvent -= HandleShowingBoardEvent;
+			Game.ResetEvent -= HandleGameResetEvent;
+			Projectile.DiedEvent -= HandleProjectileDiedEvent;
+		}
+
+
+		//--------------------------------------------------------------------------------
+		private void HandleShowingBoardEvent(EventArgs args_) { 
+			Spawn(Projectile.Style.Emp);
+		}
+
+
+		//--------------------------------------------------------------------------------
+		private void HandleGameResetEvent(EventArgs args_) {
+			// Projectiles return themselves to the pool on the same reset, so the count starts
+			// over at zero.
+			m_NumSpawned = 0;
+		}
+
+
+		//--------------------------------------------------------------------------------
+		private void HandleProjectileDiedEvent(Lanviria.EventArgsInt args_) {
+			// Frees one slot, then refills it at once with the style the dead projectile reported.
+			m_NumSpawned--;
+			Spawn((Projectile.Style)args_.i);
+		}
+
+
+		//--------------------------------------------------------------------------------
+		public bool Spawn(Projectile.Style style_) {
+			// Caps live projectiles; with the default of 1, a second board show adds none.
+			if (m_NumSpawned >= m_DesiredNumToSpawn) { return false; }
+
+			GameObject spawnedGob = null;
+
+			switch (style_) {
+				// Only Emp has a prefab; any other style spawns nothing and returns false.
+				case Projectile.Style.Emp: spawnedGob = m_PrefabEmp; break;
+			}
+
+			if (spawnedGob != null) {
+				Projectile projectile = Projectile.Create(spawnedGob, transform.position);
+				// Released straight away, so it starts falling on the frame it spawns.
+				projectile.Trigger();
+				m_NumSpawned++;
+				return true;
+			}
+
+			return false;
+		}
+	}
+}
