@@ -545,10 +545,10 @@ public class Game : MonoBehaviour
 	{
 		// Must stop the BACKGROUND_MUSIC when quit because Journey node starts up different music channel
 		AudioController.StopMusic();
-		// Bonus levels continue to the next bonus, and every other style continues to the next
-		// regular level.
+		// The journey map moves a bonus level on to the next bonus, and every other style on to
+		// the next regular level.
 		SafeSendEvent<EventArgsReturnToJourneyStyle>(GameFinishedEvent, new EventArgsReturnToJourneyStyle(
-			(Level.instance.style == Level.Style.Bonus) ? Main.ReturnToJourneyStyle.NextLevelBonus : Main.ReturnToJourneyStyle.NextLevelLevel));
+			Main.ReturnToJourneyStyle.Next));
 	}
 	
 	//--------------------------------------------------------------------------
@@ -1111,7 +1111,7 @@ public class Game : MonoBehaviour
 			// 0.5. The casts to float keep integer division from truncating every partial score to
 			// 0.
 			float score01 = (float)m_ScoringSystem.finalTotalScore / (float)Level.instance.scoringSpec.maxPossibleTotalScore;
-			if (Level.instance.style == Level.Style.Level)
+			if (Level.instance.style == Level.Style.Standard)
 			{
 				// Passes -1 as the exit tier when no game-ending bucket was scored, for example
 				// when the player ran out of balls.

@@ -243,7 +243,7 @@ namespace Evsaria
 
       // The title only goes up when the first reward has a real style; later rewards of style none
       // are skipped without leaving a gap in the spacing.
-      if ((rewards.Count > 0) && (rewards[0].style != ExitReward.Style.none))
+      if ((rewards.Count > 0) && (rewards[0].style != ExitReward.Style.None))
       {
         m_ExitRewardAnchor.gameObject.SetActive(true);
         if (1 == rewards.Count)
@@ -259,7 +259,7 @@ namespace Evsaria
 
       for (int i = 0; i < rewards.Count; ++i)
       {
-        if (rewards[i].style != ExitReward.Style.none)
+        if (rewards[i].style != ExitReward.Style.None)
         {
           HudGuiEffectExitReward fx = HudGuiEffectExitReward.Create(m_PrefabHudGuiEffectExitReward, transform);
           if (fx != null)

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using P31.Utils;
 
 namespace Evsaria {
 	/// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 
 using Lanviria;
-using P31.Utils;
 
 namespace Evsaria
 {

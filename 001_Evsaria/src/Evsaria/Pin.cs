@@ -261,7 +261,7 @@ public abstract class Pin : Toy
 			{
 				switch(Main.instance.pinPhysics)
 				{
-				case Main.PinPhysics.Style_A:
+				case Main.PinPhysics.VelocityA:
 					UpdateVelocityA(ball_);
 					break;
 					

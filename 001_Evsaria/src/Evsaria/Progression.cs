@@ -252,7 +252,7 @@ namespace Evsaria
 						FromDictionary(serverProgressionDict);
 						m_IsServerReady = true;
 
-						SafeSendEvent(ServerProgressionLoadedEvent, new EventArgsUserBoolString(m_OwnerUser, true));
+						SafeSendEvent(ServerProgressionLoadedEvent, new EventArgsUserBoolString(m_OwnerUser, true, null));
 
 						// We now have the latest server progression, now check if we have enough tickets for any kind of gate entry
 						CheckForEnoughTickets();
@@ -386,7 +386,7 @@ namespace Evsaria
 			}
 
 			Helpers.Log(TAG + ": LoadFromDisk bout to send event");
-			SafeSendEvent(LocalProgressionLoadedEvent, new EventArgsUserBoolString(m_OwnerUser, true));
+			SafeSendEvent(LocalProgressionLoadedEvent, new EventArgsUserBoolString(m_OwnerUser, true, null));
 
 			// Set after the event is sent, so handlers of LocalProgressionLoadedEvent still see
 			// isLocalReady as false.
@@ -694,7 +694,7 @@ namespace Evsaria
 
 				// Only acts when the entry reports a change; the completion check below fires only
 				// on the first change from incomplete to complete.
-				if (gateEntry.UpdateGateEntry())
+				if (gateEntry.UpdateGateEntry(true))
 				{
 					// If the entry is complete, we have to immediately add or update the world entry
 					if (!wasComplete && gateEntry.isComplete)

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using Evsaria.EraForce;
 using Lanviria;
 
 namespace Evsaria

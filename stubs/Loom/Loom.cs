@@ -1,0 +1,50 @@
+// Stand-in for Loom (the main-thread dispatcher): QueueOnMainThread from any thread; the queue
+// runs on the main thread at the start of the next frame (EngineHost.BeforeUpdate).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Loom
+{
+    private static readonly object s_Lock = new object();
+    private static List<Action> s_Queue = new List<Action>();
+
+    static Loom()
+    {
+        EngineHost.BeforeUpdate += Drain;
+    }
+
+    public static void QueueOnMainThread(Action action)
+    {
+        lock (s_Lock)
+        {
+            s_Queue.Add(action);
+        }
+    }
+
+    // Runs what was queued before this frame; actions queued meanwhile wait for the next frame.
+    private static void Drain()
+    {
+        List<Action> actions;
+        lock (s_Lock)
+        {
+            if (s_Queue.Count == 0)
+            {
+                return;
+            }
+            actions = s_Queue;
+            s_Queue = new List<Action>();
+        }
+        foreach (Action action in actions)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Loom: " + e);
+            }
+        }
+    }
+}
