@@ -26,7 +26,7 @@
 // redeemable gift has these and quantity.
 // iap_products rows: product_id, currency ("coin" or "usd"), price (coins or dollars), reward_id,
 // reward_quantity, apple_id (store rows), sale_percentage.
-// Host-facing (tests): GetUserData, SetUserData, FindUserIdByFacebookId, SetRow. The seed's users
+// Host-facing (tests): GetUserData, SetUserData, SetConfig, FindUserIdByFacebookId, SetRow. The seed's users
 // are the Facebook stand-in's friends Blake (100002) and Casey (100003).
 using System;
 using System.Collections.Generic;
@@ -68,6 +68,17 @@ namespace Parse
                     Data(user)[key] = Copy(value);
                     Save();
                 }
+            }
+        }
+
+        // Sets one of the constants that the Platform function answers, e.g. ("ver_min", 2.0).
+        public static void SetConfig(string key, object value)
+        {
+            lock (s_Lock)
+            {
+                Load();
+                ((Dictionary<string, object>)s_Store["config"])[key] = value;
+                Save();
             }
         }
 

@@ -272,6 +272,17 @@ namespace UnityEngine
                         }
                     }
                 }
+                // A host that names no game type still has the game's assembly beside it.
+                foreach (string dll in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                {
+                    try
+                    {
+                        Assembly.Load(AssemblyName.GetAssemblyName(dll));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 found = SearchLoaded(name);
             }
             s_Types[name] = found;

@@ -48,7 +48,7 @@ namespace Evsaria
 			}
 		}
 
-		private void Awake()
+		private void Start()
 		{
 			foreach (JourneyGuiMapNode node in GetComponentsInChildren<JourneyGuiMapNode>(true))
 			{
@@ -57,6 +57,7 @@ namespace Evsaria
 					m_MapNodes[node.journeyNodeName] = node;
 				}
 			}
+			StartCoroutine(ActOnReturnToJourney());
 		}
 
 		private void OnEnable()
@@ -69,11 +70,6 @@ namespace Evsaria
 		{
 			Progression.LocalProgressionLoadedEvent -= HandleProgressionLoadedEvent;
 			Progression.ServerProgressionLoadedEvent -= HandleProgressionLoadedEvent;
-		}
-
-		private void Start()
-		{
-			StartCoroutine(ActOnReturnToJourney());
 		}
 
 		/// <summary>

@@ -41,8 +41,9 @@ namespace Evsaria
 		// Unity methods..
 		//
 
-		private void Awake()
+		private void Start()
 		{
+			// Looked up once the shell sits in its place under the pin.
 			for ( Transform t = transform; t != null && m_Pin == null; t = t.parent )
 			{
 				m_Pin = t.GetComponent<Pin>();
