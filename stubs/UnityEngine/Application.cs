@@ -121,6 +121,8 @@ namespace UnityEngine
                     s_LoadedLevelName = load.levelName;
                 }
                 load.operation.m_IsDone = true;
+                // The player's log line for a scene load (the scene itself is empty here).
+                Debug.Log("Application: loaded level '" + load.levelName + "'" + (load.additive ? " (additive)" : ""));
             }
         }
 
