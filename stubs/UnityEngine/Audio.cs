@@ -10,8 +10,12 @@ namespace UnityEngine
     {
         public AudioClip clip;
 
+        // Host-facing record: how many one-shots were asked of this source.
+        public int oneShotsPlayed;
+
         public void PlayOneShot(AudioClip clip)
         {
+            oneShotsPlayed++;
         }
     }
 
