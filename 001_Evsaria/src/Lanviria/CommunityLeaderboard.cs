@@ -90,9 +90,9 @@ namespace Lanviria
 		}
 
 		/// <summary>
-		/// Returns up to the top 8 ranks, then, for a user far down, the window ending 2 places
-		/// below them. With 20 entries and the user at index 12, that gives ranks 1 to 8 plus
-		/// indices 8 to 14, and the start is raised to 8 so nothing overlaps.
+		/// Returns up to the top 8 ranks, or, for a user far down, the top 3 ranks plus the five
+		/// around the user. With 20 entries and the user at index 12, that gives ranks 1 to 3 plus
+		/// indices 10 to 14.
 		/// </summary>
 		public bool TryGetTopAndAdjecentEntries(User pivotUser_, out List<RankEntryPair> orderedList_) {
 
@@ -128,7 +128,7 @@ namespace Lanviria
 			// Rival is down below, separated by "...X..."
 			else {
 
-				iterateEndIndex = endIndex-1;
+				iterateEndIndex = maxFixedEntries-1;
 				if( iterateEndIndex >= m_Entries.Count ) {
 					iterateEndIndex = m_Entries.Count - 1;
 				}
@@ -138,7 +138,7 @@ namespace Lanviria
 					fromRivalEndIndex = m_Entries.Count - 1;
 				}
 
-				fromRivalStartIndex = fromRivalEndIndex - fromRivalOffset - 1;
+				fromRivalStartIndex = fromRivalEndIndex - fromRivalOffset + 1;
 				if( fromRivalStartIndex <= iterateEndIndex ) {
 					fromRivalStartIndex = iterateEndIndex + 1;
 				}
