@@ -35,6 +35,13 @@ public class SplinePathMeshBuilder : MonoBehaviour
     public float ToTF = 1f;
     public bool AutoRefresh = true;
 
+    // The builder keeps the mesh it builds in the MeshFilter beside it.
+    private void Awake()
+    {
+        MeshFilter filter = GetComponent<MeshFilter>();
+        if (filter != null && filter.sharedMesh == null) filter.sharedMesh = new Mesh();
+    }
+
     public void Refresh()
     {
     }

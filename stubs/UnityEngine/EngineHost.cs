@@ -76,11 +76,16 @@ namespace UnityEngine
         public static void Reset()
         {
             s_PendingDestroy.Clear();
-            foreach (GameObject root in s_Roots.ToArray())
+            // An OnDestroy may create objects again (a singleton's getter); those go too.
+            for (int pass = 0; pass < 10 && s_Roots.Count > 0; pass++)
             {
-                DestroyNow(root);
+                foreach (GameObject root in s_Roots.ToArray())
+                {
+                    DestroyNow(root);
+                }
+                ProcessDestroys();
             }
-            ProcessDestroys();
+            s_PendingDestroy.Clear();
             s_Roots.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();

@@ -71,10 +71,8 @@ namespace Evsaria
                 float umbreallaAlpha = 0.0f;
                 if (speed > m_UmbreallaShowSpeedMin)
                 {
-                    // The clamp caps the value at the max setting, not at the interval, so the
-                    // ratio can pass 1; with min 10, max 30 and speed 25 the alpha is 0.75 of the
-                    // maximum.
-                    float speedScaled = Mathf.Clamp(speed - m_UmbreallaShowSpeedMin, 0.0f, m_UmbreallaShowSpeedMax);
+                    // With min 10, max 30 and speed 25 the alpha is 0.75 of the maximum.
+                    float speedScaled = Mathf.Clamp(speed - m_UmbreallaShowSpeedMin, 0.0f, m_UmbreallaShowSpeedMax - m_UmbreallaShowSpeedMin);
                     float interval = m_UmbreallaShowSpeedMax - m_UmbreallaShowSpeedMin;
                     float umbrellaLerp = speedScaled / interval;
                     umbreallaAlpha = m_UmbreallaMaxAlpha * umbrellaLerp;

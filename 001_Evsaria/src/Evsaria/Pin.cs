@@ -187,6 +187,7 @@ public abstract class Pin : Toy
 				// Sound tier grows with the multiplier; e.g. multiplier 25 with tier size 10 gives
 				// case 2; 9 and above share the last sound.
 				int soundIndexSeed = Game.instance.scoringSystem.multiplier / Game.instance.pinBreakSfxQuantityInTier;
+				if (playSound_)
 				switch(soundIndexSeed)
 				{    case 0: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_000")); break;
 					case 1: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_010")); break;
@@ -204,7 +205,8 @@ public abstract class Pin : Toy
 			}
 			else if (m_Style == Style.Bomb)
 			{
-				new PoolableReference<AudioObject>(AudioController.Play("pin_break_bomb"));
+				if (playSound_)
+					new PoolableReference<AudioObject>(AudioController.Play("pin_break_bomb"));
 				
 				SafeSendEvent(PinCollectEvent, new EventArgsPin(this));
 				

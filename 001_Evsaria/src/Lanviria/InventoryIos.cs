@@ -34,6 +34,18 @@ namespace Lanviria
 		#endregion
 
 		#region Events Callbacks
+		/// <summary>
+		/// The catalogue (coin prices, store packs) is asked for once the user is in, so the menus
+		/// that buy with coins find it loaded.
+		/// </summary>
+		protected override void HandleUserLoggedInEvent( EventArgsUser args_ )
+		{
+			if( args_.user == m_OwnerUser )
+			{
+				FetchVirtualAndStoreProductsFromServer();
+			}
+		}
+
 		private void HandleStoreKitPurchaseSuccessfulEvent( StoreKitTransaction transaction_ )
 		{
 			Helpers.Log( TAG + ": Store says product " + transaction_.productIdentifier + " is paid, transaction " + transaction_.transactionIdentifier );
