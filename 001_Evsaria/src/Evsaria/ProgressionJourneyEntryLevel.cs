@@ -100,13 +100,13 @@ namespace Evsaria {
 				changed = true;
 			}
 
+			// if we need to update any of the previous fields, we need to update the time no matter what
+			if (changed) { m_TotalTime = totalTime_; }
+
 			// update version number and attempts
 			m_Version = Main.baasAppVersionNumber;
 			m_Attempts++;
 			changed = true;
-
-			// if we need to update any of the previous fields, we need to update the time no matter what
-			if (changed) { m_TotalTime = totalTime_; }
 
 
 			return changed;
