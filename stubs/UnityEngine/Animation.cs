@@ -52,16 +52,10 @@ namespace UnityEngine
 
         public bool playAutomatically = true;
 
-        // The default clip; it has a state of its own name.
+        // The default clip.
         public AnimationClip clip
         {
             get { return m_Clip; }
-            set
-            {
-                m_Clip = value;
-                if (value != null && this[value.name] == null)
-                    AddClip(value, value.name);
-            }
         }
 
         public AnimationState this[string name]

@@ -45,11 +45,6 @@ namespace UnityEngine
             return Invoke(m, target, null);
         }
 
-        internal static bool Has(Component target, string name)
-        {
-            return Find(target.GetType(), name, 0) != null;
-        }
-
         // SendMessage: a one-argument method taking the value, else a parameterless one.
         internal static bool Send(Component target, string name, object value)
         {

@@ -6,13 +6,9 @@ namespace UnityEngine
 {
     public struct RaycastHit2D
     {
-        internal Collider2D m_Collider;
         internal Vector2 m_Point;
 
-        public Collider2D collider { get { return m_Collider; } }
         public Vector2 point { get { return m_Point; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.m_Collider != null; }
     }
 
     public static class Physics2D
@@ -78,7 +74,6 @@ namespace UnityEngine
                 if (c.Intersects(start, end, out fraction))
                 {
                     RaycastHit2D hit = new RaycastHit2D();
-                    hit.m_Collider = c;
                     hit.m_Point = start + (end - start) * fraction;
                     hits.Add(new KeyValuePair<float, RaycastHit2D>(fraction, hit));
                 }

@@ -65,6 +65,9 @@ public class LevelTests : LevelWorld
         Assert.True(ball.rigidbody2D.isKinematic);
         Touch(start + (Vector3)pull, TouchPhase.Moved);
         Assert.Equal(sling.maxPullDist, sling.pullDist);
+        // The pull's linecast meets the slingshot's own chain (layer SlingshotOff while pulled) at its
+        // origin, so the ball is held one radius from there.
+        Assert.Equal(ball.radius, Vector3.Distance(ball.transform.position, sling.transform.position), 2);
         Touch(start + (Vector3)pull, TouchPhase.Ended);
 
         // The pull is clamped to the max, so the ball leaves at the max shot speed, away from the pull.
