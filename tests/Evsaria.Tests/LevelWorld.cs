@@ -27,7 +27,11 @@ public abstract class LevelWorld : World
     protected Game StartLevel(int pinCount = 4, int startingBallCount = 3, bool login = true, bool play = true,
         Action beforeLevel = null, string sceneName = "Level001", string journeyNodeName = "level1")
     {
-        LoadFirstScene();
+        // A test's further level is entered from the journey, with the first scene still loaded.
+        if (UnityEngine.Object.FindObjectOfType(typeof(Main)) == null)
+        {
+            LoadFirstScene();
+        }
         if (login)
         {
             Main.instance.user.LogIn();

@@ -12,51 +12,10 @@ public class MiscTests : World
 {
     public override void Dispose()
     {
-        VungleStandIn.adAvailable = true;
-        VungleStandIn.advertsShown = 0;
-        VungleStandIn.soundEnabled = true;
         FB.Logout();
         EtceteraStandIn.reviewPrompts.Clear();
         UICamera.hoveredObject = null;
         base.Dispose();
-    }
-
-    // Raises Game.GameFinishedEvent as Game does when the player leaves a finished level.
-    static void FinishGame()
-    {
-        Delegate handlers = (Delegate)typeof(Game).GetField("GameFinishedEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        handlers.DynamicInvoke(new EventArgsReturnToJourneyStyle(Main.ReturnToJourneyStyle.Stay));
-    }
-
-    [Fact]
-    public void PostGameAdShowsEveryThirdGamePastMinLevelThenGoesToJourney()
-    {
-        Main main = LoadFirstScene();
-        main.user.progression.AddLevelEntry(7);
-        Settings.instance.SetIsMusicEnabled(false, false);
-        Settings.instance.SetIsSfxEnabled(false, false);
-
-        // Server: ad_post_game_freq 3. The first two games show no ad and go to the journey.
-        FinishGame();
-        Assert.Equal(Main.State.Journey, main.state);
-        FinishGame();
-        Assert.Equal(Main.State.Journey, main.state);
-        Assert.Equal(0, VungleStandIn.advertsShown);
-
-        FinishGame();
-        Assert.Equal(Main.State.PostGameAd, main.state);
-        Assert.Equal(1, VungleStandIn.advertsShown);
-        Assert.False(VungleStandIn.soundEnabled);
-        Frames(2);
-        Assert.Equal(Main.State.Journey, main.state);
-
-        // Due, but Vungle has no advert: NoAdShownEvent takes Main to the journey.
-        VungleStandIn.adAvailable = false;
-        FinishGame();
-        FinishGame();
-        FinishGame();
-        Assert.Equal(Main.State.Journey, main.state);
-        Assert.Equal(1, VungleStandIn.advertsShown);
     }
 
     [Fact]
@@ -344,5 +303,58 @@ public class MiscTests : World
         PresentationEffect.HaltAll(popup);
         Assert.False(glow.isPlaying);
         Assert.False(glow.gameObject.activeSelf);
+    }
+}
+
+// Issue 13 job 1 on a real level: each game is played and left from the pause menu.
+public class PostGameAdTests : LevelWorld
+{
+    public override void Dispose()
+    {
+        VungleStandIn.adAvailable = true;
+        VungleStandIn.advertsShown = 0;
+        VungleStandIn.soundEnabled = true;
+        base.Dispose();
+    }
+
+    /// <summary>Plays Level001 (the player past level 7) and leaves it from the pause menu: Game raises
+    /// GameFinishedEvent and Main enters PostGameAd.</summary>
+    void PlayAndQuit()
+    {
+        StartLevel(login: false, beforeLevel: () => Main.instance.user.progression.AddLevelEntry(7));
+        HudGuiPause pause = (HudGuiPause)GetField(m_HudGui, "m_HudGuiPause");
+        pause.OnPauseButtonClick(null);
+        pause.OnJourneyButtonClick(null);
+    }
+
+    [Fact]
+    public void PostGameAdShowsEveryThirdGamePastMinLevelThenGoesToJourney()
+    {
+        LoadFirstScene();
+        Main main = Main.instance;
+        Settings.instance.SetIsMusicEnabled(false, false);
+        Settings.instance.SetIsSfxEnabled(false, false);
+
+        // Server: ad_post_game_freq 3. The first two games show no ad and go to the journey.
+        PlayAndQuit();
+        Assert.Equal(Main.State.Journey, main.state);
+        PlayAndQuit();
+        Assert.Equal(Main.State.Journey, main.state);
+        Assert.Equal(0, VungleStandIn.advertsShown);
+
+        PlayAndQuit();
+        Assert.Equal(Main.State.PostGameAd, main.state);
+        Assert.Equal(1, VungleStandIn.advertsShown);
+        Assert.False(VungleStandIn.soundEnabled);
+        Frames(2);
+        Assert.Equal(Main.State.Journey, main.state);
+
+        // Due, but Vungle has no advert: NoAdShownEvent takes Main to the journey.
+        VungleStandIn.adAvailable = false;
+        PlayAndQuit();
+        PlayAndQuit();
+        PlayAndQuit();
+        Assert.Equal(Main.State.Journey, main.state);
+        Assert.Equal(1, VungleStandIn.advertsShown);
     }
 }

@@ -453,6 +453,9 @@ public class ScoringTests : LevelWorld
         Slingshot sling = Place<Slingshot>();
         SetField(sling, "m_FtueShow", true);
         sling.transform.position = new Vector3(0f, -1f, 0f);
+        SpinFlinger flinger = Place<SpinFlinger>();
+        SetField(flinger, "m_FtueShow", true);
+        flinger.transform.position = new Vector3(4f, 0f, 0f);
         Play();
 
         // The ball comes in range of a tutorial slingshot: its hand shows until a touch.
@@ -492,6 +495,17 @@ public class ScoringTests : LevelWorld
         meter.gameObject.SendMessage("OnResumeButtonClick", meter.gameObject);
         Assert.Equal(Game.State.ShowingBoard, game.state);
         Assert.Contains("\"ftue_thruster\":true", PlayerPrefs.GetString(Main.instance.user.baasId + "_progression"));
+
+        // The ball captured on a tutorial spin flinger: its hand shows until a touch.
+        UIWidget flingerHand = (UIWidget)GetField(GetField(m_HudGui, "m_HudGuiFtueSpinFlinger"), "m_Widget");
+        Assert.False(flingerHand.gameObject.activeSelf);
+        ball.transform.position = new Vector3(4f, -3f, 0f);
+        flinger.GetComponentInChildren<SpinFlingerCore>().gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ball.collider2D));
+        Assert.True(flingerHand.gameObject.activeSelf);
+        Input.SetTouches(new Touch(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), TouchPhase.Began));
+        Frames(2);
+        Input.SetTouches();
+        Assert.False(flingerHand.gameObject.activeSelf);
     }
 
     static int Quantity(string itemId)
