@@ -73,11 +73,6 @@ namespace Evsaria
 			ChangeState(State.Hidden);
 		}
 
-		public void OnCloseButtonClick(GameObject gob_)
-		{
-			ChangeState(State.Hidden);
-		}
-
 		private bool ChangeState(State state_)
 		{
 			if (m_State != state_)

@@ -1,6 +1,3 @@
-using UnityEngine;
-using Lanviria;
-
 namespace Evsaria
 {
 ///! @addtogroup PlayerToy
