@@ -1,8 +1,10 @@
 // Stand-in for the Facebook SDK's FB, FBResult and Facebook.HttpMethod: a local sign-in on this
 // machine. The identity and friends are FacebookStandIn's settings; answers come on the next
-// frame, through Loom, as the SDK's callbacks do.
+// frame, through Loom, as the SDK's callbacks do. The session is kept between starts, as the SDK
+// keeps it, in <Application.persistentDataPath>/fb_session.json: Init restores it, Logout forgets it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -48,8 +50,18 @@ public static class FB
     public static string AccessToken { get { return s_AccessToken; } }
     public static DateTime AccessTokenExpiresAt { get { return s_AccessTokenExpiresAt; } }
 
+    private static string SessionPath
+    {
+        get { return Path.Combine(Application.persistentDataPath, "fb_session.json"); }
+    }
+
     public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity, string authResponse)
     {
+        var session = (File.Exists(SessionPath) ? MiniJSON.Json.Deserialize(File.ReadAllText(SessionPath)) : null) as Dictionary<string, object>;
+        s_IsLoggedIn = session != null;
+        s_UserId = session != null ? (string)session["user_id"] : "";
+        s_AccessToken = session != null ? (string)session["access_token"] : "";
+        s_AccessTokenExpiresAt = session != null ? new DateTime((long)session["expires_at"], DateTimeKind.Utc) : DateTime.MinValue;
         Loom.QueueOnMainThread(() => onInitComplete());
     }
 
@@ -59,15 +71,19 @@ public static class FB
         if (FacebookStandIn.cancelLogin)
         {
             Debug.Log("FB: login cancelled");
-            Answer(callback, new FBResult("{\"is_logged_in\":false,\"cancelled\":true}", null, null));
-            return;
         }
-        s_IsLoggedIn = true;
-        s_UserId = FacebookStandIn.userId;
-        s_AccessToken = "stand-in-token-" + FacebookStandIn.userId;
-        s_AccessTokenExpiresAt = DateTime.UtcNow.AddDays(60);
-        Debug.Log("FB: logged in " + s_UserId);
-        Answer(callback, new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + s_UserId + "\",\"access_token\":\"" + s_AccessToken + "\"}", null, null));
+        else
+        {
+            s_IsLoggedIn = true;
+            s_UserId = FacebookStandIn.userId;
+            s_AccessToken = "stand-in-token-" + FacebookStandIn.userId;
+            s_AccessTokenExpiresAt = DateTime.UtcNow.AddDays(60);
+            var session = new Dictionary<string, object> { { "user_id", s_UserId }, { "access_token", s_AccessToken }, { "expires_at", s_AccessTokenExpiresAt.Ticks } };
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(SessionPath, MiniJSON.Json.Serialize(session));
+            Debug.Log("FB: logged in " + s_UserId);
+        }
+        Answer(callback, new FBResult(null, null, null));
     }
 
     public static void Logout()
@@ -76,6 +92,10 @@ public static class FB
         s_UserId = "";
         s_AccessToken = "";
         s_AccessTokenExpiresAt = DateTime.MinValue;
+        if (File.Exists(SessionPath))
+        {
+            File.Delete(SessionPath);
+        }
         Debug.Log("FB: logged out");
     }
 
@@ -110,8 +130,8 @@ public static class FB
         Answer(callback, result);
     }
 
-    // The player picks FacebookStandIn.chosenFriends (null: every friend not excluded); the answer
-    // is {"request": id, "to": [ids]}, or {"cancelled": true} when nobody is picked.
+    // The player picks every friend not excluded; the answer is {"request": id, "to": [ids]}, or
+    // {"cancelled": true} when nobody is picked.
     public static void AppRequest(string message, string[] to, List<object> filters, string[] excludeIds, int? maxRecipients, string data, string title, FacebookDelegate callback)
     {
         if (!s_IsLoggedIn)
@@ -120,7 +140,7 @@ public static class FB
             return;
         }
         var chosen = new List<object>();
-        IEnumerable<string> candidates = to ?? FacebookStandIn.chosenFriends ?? new List<string>(FacebookStandIn.friends.Keys).ToArray();
+        IEnumerable<string> candidates = to ?? new List<string>(FacebookStandIn.friends.Keys).ToArray();
         foreach (string id in candidates)
         {
             if (excludeIds == null || Array.IndexOf(excludeIds, id) < 0)
@@ -188,10 +208,6 @@ public static class FacebookStandIn
 
     // When set, FB.Login answers as if the player cancelled.
     public static bool cancelLogin = false;
-
-    // The friends the player picks in an AppRequest dialog (null: every friend not excluded;
-    // empty: nobody, as if the dialog were closed).
-    public static string[] chosenFriends = null;
 
     internal static int s_Requests;
 }

@@ -15,15 +15,16 @@
 //       deltas: numbers (lifetime_pins, lifetime_stars) are added, journey_l_and_g / journey_b
 //       entries replace those of the same node, other values replace) -> {lanviria_status:200}
 //   "CompleteStorePurchase" (params product_id: the store id (apple_id), transaction_id) ->
-//       credits the row's reward_quantity of reward_id once per transaction ->
-//       {lanviria_status:200, inventory:"{...}"}; unknown product -> {lanviria_status:404,
-//       lanviria_message}
+//       credits the row's reward_quantity of reward_id once for a transaction that the billing
+//       stand-in recorded as paid -> {lanviria_status:200, inventory:"{...}"}; unknown product or
+//       unpaid transaction -> {lanviria_status:404, lanviria_message}
 // Other functions: Platform (the config), BuyVirtualProduct (200 / 704 not enough coins / 705
 // price changed / 707 reward changed, with lanviria_message), AttemptRegenEnergy,
 // AskFriendsForGifts, RedeemGiftsAndFulfillRequests, GetCommunity (850 when the caller is not
 // linked to that Facebook id), GetLeaderboardCenteredOnUser (a list of {baas_id, score}).
-// A requested gift: {id, reward_id, sender_baas_id, sender_fb_id, sender_name, created_at}; a
-// redeemable gift has these and quantity.
+// A requested gift: {id, reward_id, sender_baas_id}; a redeemable gift has these and quantity.
+// A user's first link with Facebook credits the config's fb_link_coin_reward coins, once per user
+// and Facebook identity.
 // iap_products rows: product_id, currency ("coin" or "usd"), price (coins or dollars), reward_id,
 // reward_quantity, apple_id (store rows), sale_percentage.
 // Host-facing (tests): GetUserData, SetUserData, SetConfig, FindUserIdByFacebookId, SetRow. The seed's users
@@ -165,6 +166,15 @@ namespace Parse
                 {
                     throw new ParseException(ParseException.ErrorCode.AccountAlreadyLinked, "this auth is already used");
                 }
+                // The users and Facebook identities whose first link was rewarded.
+                var rewarded = s_Store.GetValueOrDefault("fb_link_rewarded") as List<object> ?? new List<object>();
+                if (!rewarded.Contains(user["objectId"]) && !rewarded.Contains(fbId))
+                {
+                    rewarded.Add(user["objectId"]);
+                    rewarded.Add(fbId);
+                    Adjust((Dictionary<string, object>)Data(user)["inventory"], "coin", Long(((Dictionary<string, object>)s_Store["config"]).GetValueOrDefault("fb_link_coin_reward")));
+                }
+                s_Store["fb_link_rewarded"] = rewarded;
                 user["fb_id"] = fbId;
                 Save();
                 return PublicUser(user);
@@ -340,8 +350,12 @@ namespace Parse
             }
             var transactions = (List<object>)data["store_transactions"];
             string transactionId = p.GetValueOrDefault("transaction_id") as string;
+            if (!IAPStandIn.purchases.Exists(b => b.paid && b.productId == productId && b.transactionId == transactionId))
+            {
+                return Status(404, "No paid transaction " + transactionId + " of " + productId);
+            }
             // A transaction already credited is answered without crediting it again.
-            if (transactionId == null || !transactions.Contains(transactionId))
+            if (!transactions.Contains(transactionId))
             {
                 transactions.Add(transactionId);
                 Adjust((Dictionary<string, object>)data["inventory"], (row.GetValueOrDefault("reward_id") as string) ?? "coin", Long(row.GetValueOrDefault("reward_quantity")));
@@ -573,9 +587,6 @@ namespace Parse
             gift["id"] = NewId(10);
             gift["reward_id"] = rewardId;
             gift["sender_baas_id"] = sender["objectId"];
-            gift["sender_fb_id"] = sender["fb_id"];
-            gift["sender_name"] = sender["username"];
-            gift["created_at"] = Iso(DateTime.UtcNow);
             return gift;
         }
 

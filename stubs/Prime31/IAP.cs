@@ -63,11 +63,6 @@ namespace Prime31
     {
         public string productIdentifier;
         public string transactionIdentifier;
-
-        public override string ToString()
-        {
-            return "StoreKitTransaction " + productIdentifier + " " + transactionIdentifier;
-        }
     }
 
     // The store's purchase events; an unpaid purchase is reported as failed.
@@ -146,13 +141,13 @@ public static class IAPStandIn
     }
 
     // The store's catalogue (product ids); they match the apple_id of the iap_products rows the
-    // Parse stand-in seeds. The prices are those rows' prices.
+    // Parse stand-in seeds.
     public static readonly List<string> productIds = new List<string> { "coins_small", "coins_medium", "coins_large" };
 
     // Set by a test's own call: the next purchase is paid (then it resets to false).
     public static bool nextPurchasePaid = false;
 
-    // Every purchase asked for, in order.
+    // Every purchase asked for, in order; the Parse stand-in credits only those paid.
     public static readonly List<Purchase> purchases = new List<Purchase>();
 
     private static int s_NextTransaction = 1;

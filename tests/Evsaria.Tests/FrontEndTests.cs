@@ -147,6 +147,7 @@ public class FrontEndTests : World
             popup.OnConnectButtonClick(null);
             Assert.True(RunUntil(() => main.user.isBaasLinkedWithFacebook && popup == null));
             Assert.True(main.user.progression.hasEverConnectedToFacebook);
+            Assert.Equal(600L, ServerCoins(main));
             Assert.True(RunUntil(() => main.user.communityBaasShim.isReady));
             Assert.True(RunUntil(() => own != null && own.picture != null && own.friendlyName != null));
 
@@ -164,11 +165,47 @@ public class FrontEndTests : World
             popup.OnCancelButtonClick(null);
             Frames(1);
             Assert.True(popup == null);
+
+            // A relink is not rewarded again.
+            main.user.LinkWithFacebook();
+            Assert.True(RunUntil(() => main.user.isBaasLinkedWithFacebook));
+            Assert.Equal(600L, ServerCoins(main));
         }
         finally
         {
             ProfileCache.RefreshedProfileEvent -= onProfile;
         }
+    }
+
+    [Fact]
+    public void ALinkedPlayerIsStillLinkedAfterARestartAndHasTheLinkReward()
+    {
+        Main main = LoadFirstScene();
+        main.user.LogIn();
+        Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
+        main.user.LinkWithFacebook();
+        Assert.True(RunUntil(() => main.user.isBaasLinkedWithFacebook));
+        Settle();
+
+        // A new start: the game's and Facebook's memory are gone, a new login would be refused.
+        EngineHost.Reset();
+        typeof(FB).GetField("s_IsLoggedIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        FacebookStandIn.cancelLogin = true;
+        main = LoadFirstScene();
+        FrontEndGuiPlay play = Place<FrontEndGuiPlay>();
+        Frames(1);
+        play.OnPlayButtonClick(null);
+        Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
+        int coins;
+        Assert.True(main.user.inventory.TryGetInventoryItemQuantity("coin", out coins));
+        Assert.Equal(600, coins);
+        main.user.FbLogIn();
+        Assert.True(RunUntil(() => !main.user.isBusyLoggingIntoFb));
+        Assert.True(FB.IsLoggedIn);
+        Assert.Equal(FacebookStandIn.userId, FB.UserId);
+        UniversalGuiPopupFacebookPrompt popup = UniversalGuiPopupFacebookPrompt.Create(null);
+        popup.Trigger();
+        Assert.True(((GameObject)GetField(popup, "m_DeauthorizeGob")).activeSelf);
     }
 
     [Fact]
@@ -263,6 +300,11 @@ public class FrontEndTests : World
         message.OnCancelButtonClick(null);
         Frames(1);
         return text;
+    }
+
+    static object ServerCoins(Main main)
+    {
+        return ((Dictionary<string, object>)Parse.ParseServerStandIn.GetUserData(main.user.baasId)["inventory"])["coin"];
     }
 
     /// <summary>Runs frames a little while, so answers under way arrive in this world.</summary>

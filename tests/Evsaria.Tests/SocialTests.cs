@@ -19,7 +19,6 @@ public class SocialTests : World
         // Answers still on their way (server tasks, Facebook callbacks) land in this world, not the next.
         RunUntil(() => false, 0.2);
         FB.Logout();
-        FacebookStandIn.chosenFriends = null;
         foreach (string fbId in m_AddedFriends)
         {
             FacebookStandIn.friends.Remove(fbId);
@@ -97,8 +96,8 @@ public class SocialTests : World
         {
             ParseServerStandIn.SetUserData(baasId, "inventory", Row("coin", 500L, "ticket_001", 2L));
             ParseServerStandIn.SetUserData(baasId, "progression", Row("journey_l_and_g", Row("Gate001", Row("id", 1L, "done", 0L))));
-            ParseServerStandIn.SetUserData(baasId, "gifts_redeemable", new List<object> { Row("id", "g1", "reward_id", "ticket_001", "quantity", 1L, "sender_baas_id", "friendBlak", "sender_fb_id", "100002", "sender_name", "Blake") });
-            ParseServerStandIn.SetUserData(baasId, "gifts_requested", new List<object> { Row("id", "r1", "reward_id", "ticket_002", "sender_baas_id", "friendCase", "sender_fb_id", "100003", "sender_name", "Casey") });
+            ParseServerStandIn.SetUserData(baasId, "gifts_redeemable", new List<object> { Row("id", "g1", "reward_id", "ticket_001", "quantity", 1L, "sender_baas_id", "friendBlak") });
+            ParseServerStandIn.SetUserData(baasId, "gifts_requested", new List<object> { Row("id", "r1", "reward_id", "ticket_002", "sender_baas_id", "friendCase") });
         });
         JourneyGuiMail mail = Place<JourneyGuiMail>();
         Frames(1);

@@ -91,8 +91,9 @@ namespace Lanviria
 
 		/// <summary>
 		/// Returns up to the top 8 ranks, or, for a user far down, the top 3 ranks plus the five
-		/// around the user. With 20 entries and the user at index 12, that gives ranks 1 to 3 plus
-		/// indices 10 to 14.
+		/// around the user, which at the bottom of the board end at the user. With 20 entries and
+		/// the user at index 12, that gives ranks 1 to 3 plus indices 10 to 14; at index 19, ranks
+		/// 1 to 3 plus indices 15 to 19 (ranks 16 to 20).
 		/// </summary>
 		public bool TryGetTopAndAdjecentEntries(User pivotUser_, out List<RankEntryPair> orderedList_) {
 
