@@ -1,5 +1,6 @@
 // Stand-in for Loom (the main-thread dispatcher): QueueOnMainThread from any thread; the queue
-// runs on the main thread at the start of the next frame (EngineHost.BeforeUpdate).
+// runs on the main thread in each frame's Update phase, after the frame's Start calls
+// (EngineHost.BeforeUpdate).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,7 +23,7 @@ public static class Loom
         }
     }
 
-    // Runs what was queued before this frame; actions queued meanwhile wait for the next frame.
+    // Runs what was queued so far; actions queued meanwhile wait for the next frame.
     private static void Drain()
     {
         List<Action> actions;

@@ -14,7 +14,8 @@ namespace UnityEngine
             public double dueTime;
         }
 
-        // Hooks run on the main thread at the start of each frame (Loom drains its queue here).
+        // Hooks run on the main thread after the frame's Start calls, before its Update calls (Loom
+        // drains its queue here).
         public static event Action BeforeUpdate;
 
         private static readonly List<GameObject> s_Roots = new List<GameObject>();
@@ -29,10 +30,6 @@ namespace UnityEngine
         {
             s_Frame++;
             Time.Advance(deltaTime);
-            if (BeforeUpdate != null)
-            {
-                BeforeUpdate();
-            }
             Application.CompletePendingLoads();
 
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
@@ -63,6 +60,10 @@ namespace UnityEngine
                 }
             }
 
+            if (BeforeUpdate != null)
+            {
+                BeforeUpdate();
+            }
             CallOnLive("Update");
             RunInvokes();
             RunCoroutines(false);

@@ -6,7 +6,7 @@ using Lanviria;
 using UnityEngine;
 using Xunit;
 
-public class JourneyTests : World
+public class JourneyTests : LevelWorld
 {
     JourneyGui m_JourneyGui;
     Dictionary<string, JourneyGuiMapNode> m_Nodes = new Dictionary<string, JourneyGuiMapNode>();
@@ -306,6 +306,79 @@ public class JourneyTests : World
             shown[i] = GetField(Objective(), "m_State").ToString() == "Showing" ? (string)GetField(Objective(), "m_JourneyNodeName") : null;
         }
         Assert.Equal(new[] { "Level002", "Level003", null }, shown);
+    }
+
+    /// <summary>With levels 1 to 10 won at levelStars each, wins Bonus001 from its exit bucket, presses Next
+    /// and places the journey scene as it comes back.</summary>
+    void WinBonus001AndPressNext(int levelStars, bool login)
+    {
+        StartLevel(login: login, play: false, sceneName: "Bonus001", journeyNodeName: "Bonus001", beforeLevel: () =>
+        {
+            for (int n = 1; n <= 10; n++)
+            {
+                Main.instance.user.progression.UpdateLevelEntry(n, true, 100, 0.5f, levelStars, 30f, 0);
+            }
+        });
+        SetField(m_Level, "m_Style", Level.Style.Bonus);
+        CollectorBucket exit = PlaceExit(3, 3, 500);
+        HudGuiGameOver gameOver = PrepareGameOverTally();
+        Play();
+        exit.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
+        Assert.True(RunUntil(() => "ShowingSuccess" == GetField(gameOver, "m_State").ToString()));
+        gameOver.OnNextLevelButtonClick(null);
+        Assert.True(RunUntil(() => Application.loadedLevelName == "Journey"));
+        PlaceJourneyScene("Level010", "Level011", "Bonus001", "Bonus002");
+        Frames(120);
+        JourneyGuiAvatar avatar = (JourneyGuiAvatar)UnityEngine.Object.FindObjectOfType(typeof(JourneyGuiAvatar));
+        Assert.Same(m_Nodes["Level011"], avatar.currMapNode);
+    }
+
+    [Fact]
+    public void NextFromABonusRoomOpensTheNextUnlockedRoomAndKeepsTheAvatarOnTheFurthestLevel()
+    {
+        Func<GameObject> centred = () => (GameObject)GetField(((UIScrollView)GetField(m_JourneyGui.journeyGuiMap, "m_ScrollView"))
+            .GetComponent<NguiExtensionUICenterOnChildWithBounds>(), "mCenteredObject");
+        // 20 stars and Bonus001's: Bonus002 (30) stays locked, so the map stays on the room played.
+        WinBonus001AndPressNext(2, true);
+        Assert.Equal("Hidden", GetField(Objective(), "m_State").ToString());
+        Assert.Same(m_Nodes["Bonus001"].gameObject, centred());
+
+        // Three stars on each level: 30, Bonus002 is unlocked and its objective opens.
+        WinBonus001AndPressNext(3, false);
+        Assert.Equal("Showing", GetField(Objective(), "m_State").ToString());
+        Assert.Equal("Bonus002", GetField(Objective(), "m_JourneyNodeName"));
+        Assert.Same(m_Nodes["Bonus002"].gameObject, centred());
+    }
+
+    [Fact]
+    public void ServerDataLandingInTheFrameTheJourneyIsPlacedShowsCoinsTheGateAndPlay()
+    {
+        Main main = PlayToJourney();
+        for (int n = 1; n <= 20; n++)
+        {
+            main.user.progression.UpdateLevelEntry(n, true, 100, 0.5f, 1, 30f, 0);
+        }
+        bool fetching = false;
+        UserBaasShim.UserBaasShimEventHandler<EventArgsUser> onFetching = args => fetching = true;
+        UserBaasShim.FetchingAllDataFromServerEvent += onFetching;
+        try
+        {
+            main.user.userBaasShim.SyncWithServer();
+            Assert.True(RunUntil(() => fetching));
+        }
+        finally
+        {
+            UserBaasShim.FetchingAllDataFromServerEvent -= onFetching;
+        }
+        // The server's data waits for the main thread meanwhile; the scene is placed in the frame it lands.
+        System.Threading.Thread.Sleep(300);
+        PlaceJourneyScene("Level020", "Gate001");
+        Assert.True(RunUntil(() => State("Gate001") == "Exposed"));
+        Assert.Equal("500", ((UILabel)GetField(GetField(m_JourneyGui, "m_UniversalGuiCoins"), "m_DisplayQuantityLabel")).text);
+        m_Nodes["Gate001"].OnButtonClick(null);
+        Assert.Equal("ShowingChoice", GetField(GetField(m_JourneyGui, "m_JourneyGuiGate"), "m_State").ToString());
+        m_Nodes["Level020"].OnButtonClick(null);
+        Assert.True(((UIButton)GetField(Objective(), "m_PlayButton")).gameObject.activeSelf);
     }
 
     [Fact]

@@ -121,6 +121,33 @@ public abstract class LevelWorld : World
         Assert.True(RunUntil(() => game.state == Game.State.ShowingBoard && ball != null));
     }
 
+    /// <summary>A game-ending exit bucket, as the level's scene holds them (Bucket1..5).</summary>
+    protected static CollectorBucket PlaceExit(int exitIndex, int exitTier, int score)
+    {
+        CollectorBucket bucket = Place<CollectorBucket>();
+        bucket.name = "Bucket" + exitIndex;
+        SetField(bucket, "m_IsGameEnder", true);
+        SetField(bucket, "m_ExitIndex", exitIndex);
+        SetField(bucket, "m_ExitTier", exitTier);
+        SetField(bucket, "m_Score", score);
+        return bucket;
+    }
+
+    /// <summary>Before the first frame: the game-over screen's score labels count with number animators, and
+    /// it has its three stars, as its prefab holds them for the success tally.</summary>
+    protected HudGuiGameOver PrepareGameOverTally()
+    {
+        HudGuiGameOver gameOver = (HudGuiGameOver)GetField(m_HudGui, "m_HudGuiGameOver");
+        ((UILabel)GetField(gameOver, "m_SuccessFinalScoreLabel")).gameObject.AddComponent<NguiExtensionNumberAnimator>();
+        ((UILabel)GetField(gameOver, "m_SuccessExitGateTotalScoreLabel")).gameObject.AddComponent<NguiExtensionNumberAnimator>();
+        List<GameObject> starGobs = (List<GameObject>)GetField(gameOver, "m_SuccessStarGobs");
+        for (int i = 0; i < 3; i++)
+        {
+            starGobs.Add(new GameObject("Star" + i));
+        }
+        return gameOver;
+    }
+
     /// <summary>Puts a placed object of its class (with its own parts) where owner's field holds a blank placeholder.</summary>
     protected static Component PlacePart(Component owner, string fieldName)
     {

@@ -39,18 +39,6 @@ public class ScoringTests : LevelWorld
         pin.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
     }
 
-    /// <summary>A game-ending exit bucket, as the level's scene holds them (Bucket1..5).</summary>
-    CollectorBucket PlaceExit(int exitIndex, int exitTier, int score)
-    {
-        CollectorBucket bucket = Place<CollectorBucket>();
-        bucket.name = "Bucket" + exitIndex;
-        SetField(bucket, "m_IsGameEnder", true);
-        SetField(bucket, "m_ExitIndex", exitIndex);
-        SetField(bucket, "m_ExitTier", exitTier);
-        SetField(bucket, "m_Score", score);
-        return bucket;
-    }
-
     [Fact]
     public void PinsScoreTimesMultiplierWhichDecaysSuspendsAndEarnsStars()
     {
@@ -118,16 +106,9 @@ public class ScoringTests : LevelWorld
             Assert.True(RunUntil(() => Main.instance.user.isFullyLoggedIn && Main.instance.user.communityLeaderboardSystem.isReady));
         });
         CollectorBucket exit = PlaceExit(3, 3, 500);
-        // The game-over screen's score labels count with number animators; its three stars.
-        HudGuiGameOver gameOver = (HudGuiGameOver)GetField(m_HudGui, "m_HudGuiGameOver");
+        HudGuiGameOver gameOver = PrepareGameOverTally();
         UILabel finalScore = (UILabel)GetField(gameOver, "m_SuccessFinalScoreLabel");
-        NguiExtensionNumberAnimator counter = finalScore.gameObject.AddComponent<NguiExtensionNumberAnimator>();
-        ((UILabel)GetField(gameOver, "m_SuccessExitGateTotalScoreLabel")).gameObject.AddComponent<NguiExtensionNumberAnimator>();
-        List<GameObject> starGobs = (List<GameObject>)GetField(gameOver, "m_SuccessStarGobs");
-        for (int i = 0; i < 3; i++)
-        {
-            starGobs.Add(new GameObject("Star" + i));
-        }
+        NguiExtensionNumberAnimator counter = finalScore.GetComponent<NguiExtensionNumberAnimator>();
         User user = Main.instance.user;
         int coins = Quantity("coin");
         int energy = Quantity("energy");

@@ -10,8 +10,8 @@ namespace Evsaria
 	/// The scrolling journey map: its nodes are its child JourneyGuiMapNodes. It places the local
 	/// user's avatar on the node that progression reached and, once the journey has loaded, acts
 	/// on how the last game asked to come back (Main.returnToJourneyStyle): Restart asks for the
-	/// level just played again, Next walks the avatar on from that node to the next one, Stay and
-	/// None leave the map as it is.
+	/// level just played again, Next walks the avatar on from a level to the next level or gate and
+	/// from a bonus room opens the next bonus room, Stay and None leave the map as it is.
 	/// </summary>
 	public class JourneyGuiMap : MonoBehaviour
 	{
@@ -74,7 +74,7 @@ namespace Evsaria
 
 		/// <summary>
 		/// Waits one frame, so every journey panel has run its own Start (which hides it) before
-		/// a restart request or the avatar's arrival opens the objective.
+		/// a restart request, the next bonus room or the avatar's arrival opens the objective.
 		/// </summary>
 		private IEnumerator ActOnReturnToJourney()
 		{
@@ -85,11 +85,38 @@ namespace Evsaria
 				PlaceLocalAvatar();
 			}
 
+			ProgressionJourneyEntry playedBonusEntry = FindBonusEntryPlayedBeforeNext();
 			if (Main.instance.returnToJourneyStyle == Main.ReturnToJourneyStyle.Restart)
 			{
 				CenterScrollViewOnMapNode(Main.instance.loadedJourneyNodeName, false);
 				SafeSendEvent(LevelRestartRequestedEvent, new EventArgsStringStringBool(Main.instance.loadedSceneName, Main.instance.loadedJourneyNodeName, false));
 			}
+			else if (playedBonusEntry != null)
+			{
+				// The next bonus room when progression has it unlocked, else the room just played.
+				ProgressionJourneyEntry nextBonusEntry = Main.instance.user.progression.FindBonusEntryByNodeIndex(playedBonusEntry.nodeIndex + 1);
+				JourneyGuiMapNode nextBonusNode;
+				if (nextBonusEntry != null && FindMapNode(nextBonusEntry.nodeName, out nextBonusNode))
+				{
+					JourneyGuiMapNodeLevel room = (JourneyGuiMapNodeLevel)nextBonusNode;
+					CenterScrollViewOnMapNode(room.journeyNodeName, true);
+					SafeSendEvent(LevelRestartRequestedEvent, new EventArgsStringStringBool(room.sceneName, room.journeyNodeName, room.hasCutscene));
+				}
+				else
+				{
+					CenterScrollViewOnMapNode(playedBonusEntry.nodeName, false);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The bonus room just played, when the game came back with Next from one; else null.
+		/// </summary>
+		private ProgressionJourneyEntry FindBonusEntryPlayedBeforeNext()
+		{
+			ProgressionJourneyEntry entry = Main.instance.user.progression.FindEntryByNodeName(Main.instance.loadedJourneyNodeName);
+			return (Main.instance.returnToJourneyStyle == Main.ReturnToJourneyStyle.Next && entry != null
+				&& entry.style == ProgressionJourneyEntry.Style.Bonus) ? entry : null;
 		}
 
 		private void HandleProgressionLoadedEvent(EventArgsUserBoolString args_)
@@ -101,8 +128,8 @@ namespace Evsaria
 		}
 
 		/// <summary>
-		/// Puts the avatar on the furthest level or gate reached; after Next, on the node just
-		/// played, from where it walks to the next node if progression has unlocked it.
+		/// Puts the avatar on the furthest level or gate reached; after Next from a level, on the
+		/// node just played, from where it walks to the next node if progression has unlocked it.
 		/// </summary>
 		private void PlaceLocalAvatar()
 		{
@@ -110,7 +137,7 @@ namespace Evsaria
 			JourneyGuiMapNode node = null;
 			JourneyGuiMapNode nextNode = null;
 
-			if (Main.instance.returnToJourneyStyle == Main.ReturnToJourneyStyle.Next
+			if (Main.instance.returnToJourneyStyle == Main.ReturnToJourneyStyle.Next && FindBonusEntryPlayedBeforeNext() == null
 				&& FindMapNode(Main.instance.loadedJourneyNodeName, out node))
 			{
 				nextNode = node.nextNode;
