@@ -20,10 +20,7 @@ public class LevelTests : LevelWorld
         {
             StartLevel(pinCount: 4, startingBallCount: 3, play: false,
                 beforeLevel: () => Main.instance.user.inventory.AddInventoryItem("ball", 2));
-            SpecialPinEntry green = new SpecialPinEntry();
-            SetField(green, "m_Style", Pin.Style.Green);
-            SetField(green, "m_Amount", 1);
-            ((List<SpecialPinEntry>)GetField(m_Level, "m_SpecialPinAmounts")).Add(green);
+            AddSpecialPins(Pin.Style.Green, 1);
             Play();
 
             Assert.Equal(new[] { "Mission", "Board" }, states);
@@ -53,32 +50,34 @@ public class LevelTests : LevelWorld
         sling.transform.position = new Vector3(0f, -1f, 0f);
         Frames(30);
         SlingshotStage[] stages = (SlingshotStage[])GetField(sling, "m_Stages");
-        GameObject link = stages[0].chainColliders[1].gameObject;
-        link.SendMessage("OnTriggerEnter2D", ball.collider2D);
-        link.SendMessage("OnCollisionEnter2D", new Collision2D(ball.collider2D, new ContactPoint2D(ball.transform.position, new Vector2(0f, 1f))));
+        foreach (Collider2D link in stages[0].chainColliders[1].GetComponentsInChildren<Collider2D>())
+        {
+            Contact(ball.collider2D, link);
+        }
         Assert.True(ball.isInSlingshotRange);
 
+        // Pulled straight down past the max: the ball is held at the pull point, one radius above it.
         Vector3 start = ball.transform.position;
-        Vector2 pull = new Vector2(-2f, -6f);
+        Vector3 pull = start + new Vector3(0f, -6f, 0f);
         Touch(start, TouchPhase.Began);
         Assert.Same(sling, ball.capturerToy);
         Assert.True(ball.rigidbody2D.isKinematic);
-        Touch(start + (Vector3)pull, TouchPhase.Moved);
+        Touch(pull, TouchPhase.Moved);
         Assert.Equal(sling.maxPullDist, sling.pullDist);
-        // The pull's linecast meets the slingshot's own chain (layer SlingshotOff while pulled) at its
-        // origin, so the ball is held one radius from there.
-        Assert.Equal(ball.radius, Vector3.Distance(ball.transform.position, sling.transform.position), 2);
-        Touch(start + (Vector3)pull, TouchPhase.Ended);
+        float held = -1f - (ball.radius + 0.9f) - sling.maxPullDist + ball.radius;
+        Assert.Equal(held, ball.transform.position.y, 3);
+        // A wall between the origin and the pull point stops the pull there.
+        GameObject wall = new GameObject("Wall");
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(4f, 1f);
+        wall.transform.position = new Vector3(0f, -3.5f, 0f);
+        Touch(pull, TouchPhase.Moved);
+        Assert.Equal(-3f + ball.radius, ball.transform.position.y, 3);
+        Touch(pull, TouchPhase.Ended);
 
-        // The pull is clamped to the max, so the ball leaves at the max shot speed, away from the pull.
-        Vector2 held = new Vector2(0f, -(ball.radius + 0.9f)) + pull.normalized * sling.maxPullDist;
-        Vector2 expected = -held.normalized * 40f;
+        // The pull is clamped to the max, so the ball leaves straight up at the max shot speed.
         Assert.False(ball.isCaptured);
         Assert.False(ball.rigidbody2D.isKinematic);
-        // (The camera zooms in while the ball is in range, which bends the screen-space pull a little.)
-        Vector2 velocity = ball.rigidbody2D.velocity;
-        Assert.Equal(40f, velocity.magnitude, 2);
-        Assert.True(Vector2.Dot(velocity.normalized, expected.normalized) > 0.99f, velocity + " vs " + expected);
+        Assert.Equal(new Vector2(0f, 40f), ball.rigidbody2D.velocity);
         Assert.True(stages[1].gameObject.activeSelf && !stages[0].gameObject.activeSelf);
     }
 
@@ -130,10 +129,7 @@ public class LevelTests : LevelWorld
         StartLevel(pinCount: 5, play: false);
         // The fifth spot wears a two-layer cap shell, as a scene's pin would.
         Pin shelled = m_Pins[4];
-        GameObject shell = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/PinSpecs/PinShellSpecRoundCap"));
-        shell.transform.parent = shelled.transform;
-        SetField(shelled, "m_Shell", Pin.Shell.Cap);
-        SetField(shelled, "m_PinShellSpec", shell.GetComponent<PinShellSpec>());
+        GameObject shell = CapShell(shelled);
         Play();
         List<Pin> collected = new List<Pin>();
         Toy.ToyEventHandler<EventArgsPin> onCollect = a => collected.Add(a.pin);
@@ -322,6 +318,28 @@ public class LevelTests : LevelWorld
         }
     }
 
+    [Fact]
+    public void VacuumBreaksACapShellThenCollectsItsPin()
+    {
+        StartLevel(play: false, beforeLevel: SkipTimedFtues);
+        GameObject shell = CapShell(m_Pins[0]);
+        Play();
+        Assert.True(ball.AttemptUsePowerup(BallModifier.Style.Vacuum));
+        Frames(2);
+        Assert.False(shell.GetComponent<Collider2D>().enabled);
+        Assert.True(m_Pins[0].isCollected);
+    }
+
+    /// <summary>Puts a two-layer cap shell on a round pin spot, as a scene's pin would wear it (before Play).</summary>
+    GameObject CapShell(Pin pin)
+    {
+        GameObject shell = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/PinSpecs/PinShellSpecRoundCap"));
+        shell.transform.parent = pin.transform;
+        SetField(pin, "m_Shell", Pin.Shell.Cap);
+        SetField(pin, "m_PinShellSpec", shell.GetComponent<PinShellSpec>());
+        return shell;
+    }
+
     /// <summary>The player has seen the lessons that pause play (an empty thruster meter, a decaying multiplier).</summary>
     static void SkipTimedFtues()
     {
@@ -333,6 +351,21 @@ public class LevelTests : LevelWorld
     static int Sounds(string audioID)
     {
         return Array.FindAll(UnityEngine.Object.FindObjectsOfType<AudioObject>(), o => o.audioID == audioID).Length;
+    }
+
+    /// <summary>A contact as the engine sends it: a trigger on either side gives OnTriggerEnter2D to both objects, else both get OnCollisionEnter2D.</summary>
+    static void Contact(Collider2D a, Collider2D b)
+    {
+        if (a.isTrigger || b.isTrigger)
+        {
+            a.gameObject.SendMessage("OnTriggerEnter2D", b, SendMessageOptions.DontRequireReceiver);
+            b.gameObject.SendMessage("OnTriggerEnter2D", a, SendMessageOptions.DontRequireReceiver);
+        }
+        else
+        {
+            a.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(b, new ContactPoint2D(a.transform.position, new Vector2(0f, 1f))), SendMessageOptions.DontRequireReceiver);
+            b.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(a, new ContactPoint2D(a.transform.position, new Vector2(0f, -1f))), SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     /// <summary>One frame with a touch at a world point, in the camera's current screen pixels.</summary>

@@ -113,6 +113,15 @@ public abstract class LevelWorld : World
         return game;
     }
 
+    /// <summary>The level's distribution gives amount spots the style before the blue ones, as its scene's list would.</summary>
+    protected void AddSpecialPins(Pin.Style style, int amount)
+    {
+        SpecialPinEntry entry = new SpecialPinEntry();
+        SetField(entry, "m_Style", style);
+        SetField(entry, "m_Amount", amount);
+        ((List<SpecialPinEntry>)GetField(m_Level, "m_SpecialPinAmounts")).Add(entry);
+    }
+
     /// <summary>Runs to the mission, presses its play button and runs to ShowingBoard with a spawned ball.</summary>
     protected void Play()
     {

@@ -109,6 +109,18 @@ public class ScoringTests : LevelWorld
     }
 
     [Fact]
+    public void AllPinsGoalIsMetByTheCollectablePinsBesideARigidOne()
+    {
+        Prepare();
+        AddSpecialPins(Pin.Style.Rigid, 1);
+        SetField(Place<GoalCollectPins>(), "m_GoalPinStyle", GoalCollectPins.GoalPinStyle.All);
+        Play();
+        Assert.Equal(3, game.numAllCollectablePins);
+        m_Pins.FindAll(p => p.isCollectable).ForEach(Collect);
+        Assert.True(game.scoringSystem.score > game.scoringSystem.collectAllBonus);
+    }
+
+    [Fact]
     public void ExitBucketWinsTalliesRecordsGrantsAndGoesOnToTheNextLevel()
     {
         // A player signed in with Facebook, whose friends have Level001 scores.
@@ -285,10 +297,7 @@ public class ScoringTests : LevelWorld
     public void GreenGoalMetOpensTheCollectorBucketTutorialAndTheBucketEffects()
     {
         Prepare();
-        SpecialPinEntry greens = new SpecialPinEntry();
-        SetField(greens, "m_Style", Pin.Style.Green);
-        SetField(greens, "m_Amount", 2);
-        ((List<SpecialPinEntry>)GetField(m_Level, "m_SpecialPinAmounts")).Add(greens);
+        AddSpecialPins(Pin.Style.Green, 2);
         SetField(m_Level, "m_IsFtueCollectorBuckets", true);
         GoalCollectPins goal = Place<GoalCollectPins>();
         SetField(goal, "m_GoalPinStyle", GoalCollectPins.GoalPinStyle.Green);

@@ -188,6 +188,7 @@ public abstract class Pin : Toy
 				// case 2; 9 and above share the last sound.
 				int soundIndexSeed = Game.instance.scoringSystem.multiplier / Game.instance.pinBreakSfxQuantityInTier;
 				if (playSound_)
+				{
 				switch(soundIndexSeed)
 				{    case 0: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_000")); break;
 					case 1: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_010")); break;
@@ -199,6 +200,7 @@ public abstract class Pin : Toy
 					case 7: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_070")); break;
 					case 8: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_080")); break;
 					default: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_090")); break;	
+				}
 				}
 				SafeSendEvent(PinCollectEvent, new EventArgsPin(this));
 				

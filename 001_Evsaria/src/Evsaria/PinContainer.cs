@@ -77,7 +77,9 @@ namespace Evsaria
 			int index = Random.Range( 0, m_EmptySpots.Count );
 			Pin pin = m_EmptySpots[index];
 			m_EmptySpots.RemoveAt( index );
+			Game.instance.UnregisterToy( pin );
 			pin.ChangeStyle( style_ );
+			Game.instance.RegisterToy( pin );
 			m_FilledSpots.Add( pin );
 
 			return pin;

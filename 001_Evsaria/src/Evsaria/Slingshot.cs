@@ -207,7 +207,7 @@ namespace Evsaria {
 					Vector3 ballWorldDir = transform.TransformDirection(ballToPullDir);
 
 					if (ballToPull.sqrMagnitude > 0f) {
-						int rayHits = Physics2D.LinecastNonAlloc(transform.position, pullWorldPos, m_PullRaycastHits, (1 << LayerMask.NameToLayer("Slingshot")) | (1 << LayerMask.NameToLayer("SlingshotOff")) | (1 << LayerMask.NameToLayer("Ball")));
+						int rayHits = Physics2D.LinecastNonAlloc(transform.position, pullWorldPos, m_PullRaycastHits, ~((1 << LayerMask.NameToLayer("Slingshot")) | (1 << LayerMask.NameToLayer("SlingshotOff")) | (1 << LayerMask.NameToLayer("Ball"))));
 						if (rayHits > 0) {
 							//#9749: Fix z position
 							pullWorldPos = new Vector3(m_PullRaycastHits[0].point.x, m_PullRaycastHits[0].point.y, pullWorldPos.z);
