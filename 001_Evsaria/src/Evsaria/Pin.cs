@@ -188,20 +188,18 @@ public abstract class Pin : Toy
 				// case 2; 9 and above share the last sound.
 				int soundIndexSeed = Game.instance.scoringSystem.multiplier / Game.instance.pinBreakSfxQuantityInTier;
 				if (playSound_)
-				{
-				switch(soundIndexSeed)
-				{    case 0: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_000")); break;
-					case 1: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_010")); break;
-		     		case 2: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_020")); break;
-					case 3: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_030")); break;
-					case 4: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_040")); break;
-					case 5: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_050")); break;
-					case 6: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_060")); break;
-					case 7: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_070")); break;
-					case 8: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_080")); break;
-					default: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_090")); break;	
-				}
-				}
+					switch(soundIndexSeed)
+					{    case 0: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_000")); break;
+						case 1: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_010")); break;
+			     		case 2: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_020")); break;
+						case 3: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_030")); break;
+						case 4: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_040")); break;
+						case 5: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_050")); break;
+						case 6: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_060")); break;
+						case 7: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_070")); break;
+						case 8: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_080")); break;
+						default: new PoolableReference<AudioObject>(AudioController.Play("pin_break_blue_090")); break;	
+					}
 				SafeSendEvent(PinCollectEvent, new EventArgsPin(this));
 				
 			}
