@@ -3,13 +3,13 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-    public enum LineType { Continuous, Discrete }
+    public enum LineType { Continuous }
 
-    public enum Joins { Fill, Weld, None }
+    public enum Joins { Weld }
 
     public class VectorLine
     {
-        public Joins joins = Joins.None;
+        public Joins joins;
         public bool continuousTexture;
         public float lineWidth;
         public int drawStart;
