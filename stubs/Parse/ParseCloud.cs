@@ -16,6 +16,7 @@ namespace Parse
             string sessionToken = ParseUser.CurrentSessionToken();
             return Task.Run(() =>
             {
+                ParseServerStandIn.Connect();
                 object answer;
                 try
                 {

@@ -74,7 +74,11 @@ namespace Parse
                 objectId = m_ObjectId;
                 fields = ParseServerStandIn.Copy(m_Fields);
             }
-            return Task.Run(() => Fill(ParseServerStandIn.SaveRow(m_ClassName, objectId, (Dictionary<string, object>)fields)));
+            return Task.Run(() =>
+            {
+                ParseServerStandIn.Connect();
+                Fill(ParseServerStandIn.SaveRow(m_ClassName, objectId, (Dictionary<string, object>)fields));
+            });
         }
 
         internal void Fill(Dictionary<string, object> row)
@@ -117,7 +121,11 @@ namespace Parse
 
         public Task<IEnumerable<T>> FindAsync()
         {
-            return Task.Run(() => (IEnumerable<T>)Find());
+            return Task.Run(() =>
+            {
+                ParseServerStandIn.Connect();
+                return (IEnumerable<T>)Find();
+            });
         }
 
         // Faults with ObjectNotFound when nothing matches.
@@ -125,6 +133,7 @@ namespace Parse
         {
             return Task.Run(() =>
             {
+                ParseServerStandIn.Connect();
                 List<T> found = Find();
                 if (found.Count == 0)
                 {

@@ -27,7 +27,7 @@
 // and Facebook identity.
 // iap_products rows: product_id, currency ("coin" or "usd"), price (coins or dollars), reward_id,
 // reward_quantity, apple_id (store rows), sale_percentage.
-// Host-facing (tests): GetUserData, SetUserData, SetConfig, FindUserIdByFacebookId, SetRow. The seed's users
+// Host-facing (tests): GetUserData, SetUserData, SetConfig, FindUserIdByFacebookId, SetRow, offline. The seed's users
 // are the Facebook stand-in's friends Blake (100002) and Casey (100003).
 using System;
 using System.Collections.Generic;
@@ -47,6 +47,18 @@ namespace Parse
         private static string s_LoadedStamp;
 
         // ---- host-facing (tests) ----
+
+        // While set, calls fail as an unreachable network does: with the transport's exception, not a
+        // ParseException.
+        public static volatile bool offline;
+
+        internal static void Connect()
+        {
+            if (offline)
+            {
+                throw new System.Net.Http.HttpRequestException("The network is unreachable.");
+            }
+        }
 
         // A copy of the user's stored data (inventory, energy, progression, gifts_*), or null.
         public static Dictionary<string, object> GetUserData(string objectId)
