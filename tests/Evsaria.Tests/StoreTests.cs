@@ -24,6 +24,9 @@ public class StoreTests : World
         int loaded = 0;
         Inventory.InventoryEventHandler<EventArgsUser> onLoaded = a => loaded++;
         Inventory.VirtualAndStoreProductsLoadedEvent += onLoaded;
+        // The network drops as the user's data arrives, before the catalogue is fetched.
+        UserBaasShim.UserBaasShimEventHandler<EventArgsUserDict> onData = a => ParseServerStandIn.offline = true;
+        UserBaasShim.DataLoadedEvent += onData;
         // The store knows two of the three packs, dearest first.
         List<string> storeIds = new List<string>(IAPStandIn.productIds);
         IAPStandIn.productIds.Clear();
@@ -32,10 +35,13 @@ public class StoreTests : World
         try
         {
             main = LogInAsGuest();
+            UserBaasShim.DataLoadedEvent -= onData;
+            RetryWhenTheNetworkIsBack();
             Assert.True(RunUntil(() => main.user.inventory.areVirtualAndStoreProductsReady));
         }
         finally
         {
+            UserBaasShim.DataLoadedEvent -= onData;
             Inventory.VirtualAndStoreProductsLoadedEvent -= onLoaded;
             IAPStandIn.productIds.Clear();
             IAPStandIn.productIds.AddRange(storeIds);
@@ -92,7 +98,10 @@ public class StoreTests : World
         Inventory.VirtualProductPurchasedEvent += onPurchased;
         try
         {
+            // The network is down: the net error's retry buys it once it is back.
+            ParseServerStandIn.offline = true;
             main.user.inventory.BuyVirtualProduct("ticket_002_small", 1);
+            RetryWhenTheNetworkIsBack();
             Assert.True(RunUntil(() => purchased == 1));
         }
         finally
@@ -205,6 +214,15 @@ public class StoreTests : World
         Main main = LogInAsGuest();
         Assert.True(RunUntil(() => main.user.inventory.areVirtualAndStoreProductsReady));
         return main;
+    }
+
+    /// <summary>Waits for the net error, brings the network back and presses the error's retry button.</summary>
+    static void RetryWhenTheNetworkIsBack()
+    {
+        GenericGuiErrorMessage message = null;
+        Assert.True(RunUntil(() => (message = (GenericGuiErrorMessage)UnityEngine.Object.FindObjectOfType(typeof(GenericGuiErrorMessage))) != null));
+        ParseServerStandIn.offline = false;
+        message.OnRetryButtonClick(null);
     }
 
     static int Quantity(Main main, string itemId)

@@ -432,12 +432,14 @@ namespace Lanviria
 					if (t.IsFaulted || t.IsCanceled)
 					{
 						ParseException error = null;
-                        // Only the first inner exception is used. The cast throws if it isn't a
-                        // ParseException.
-                        foreach( var e in t.Exception.InnerExceptions )
+                        // Only the first inner exception is used; another kind leaves it null.
+                        if( t.Exception != null )
                         {
-                            error = (ParseException) e;
-                            break;
+                            foreach( var e in t.Exception.InnerExceptions )
+                            {
+                                error = e as ParseException;
+                                break;
+                            }
                         }
                         Loom.QueueOnMainThread(() =>{
 							Helpers.LogWarning( TAG + ": ParseDoFetchVirtualAndStoreProductsFromServer - took " + totalSeconds + "s.  Failed with error.Message: '" + ((error != null) ? error.Message : null) + "', and error.Code: " + ((error != null) ? error.Code.ToString() : null));
@@ -549,10 +551,13 @@ namespace Lanviria
 					if (t.IsFaulted || t.IsCanceled)
 					{
                         ParseException error = null;
-                        foreach( var e in t.Exception.InnerExceptions )
+                        if( t.Exception != null )
                         {
-                            error = (ParseException) e;
-                            break;
+                            foreach( var e in t.Exception.InnerExceptions )
+                            {
+                                error = e as ParseException;
+                                break;
+                            }
                         }
                         Loom.QueueOnMainThread(() =>
 						{
