@@ -197,6 +197,9 @@ public class StoreTests : World
         main.user.energy.ExpendEnergy();
         Assert.True(RunUntil(() => count.text == "4" && timer.gameObject.activeSelf));
         Assert.StartsWith("+1 in 00:0", timer.text);
+        // The network is down when the regen is due: the net error's retry regenerates it.
+        ParseServerStandIn.offline = true;
+        RetryWhenTheNetworkIsBack();
         Assert.True(RunUntil(() => count.text == "5"));
         Assert.Equal(5L, ServerInventory(main)["energy"]);
 

@@ -201,10 +201,13 @@ namespace Lanviria
                     if (t.IsFaulted || t.IsCanceled)
                     {
                         ParseException error = null;
-                        foreach (ParseException e in t.Exception.InnerExceptions)
+                        if (t.Exception != null)
                         {
-                            error = e;
-                            break;
+                            foreach (Exception e in t.Exception.InnerExceptions)
+                            {
+                                error = e as ParseException;
+                                break;
+                            }
                         }
 
                         Loom.QueueOnMainThread(() =>
