@@ -111,7 +111,13 @@ public class SocialTests : World
         Gifts.RedeemedGiftsAndRequestsFulfilledEvent += onRedeemed;
         try
         {
+            // The network is down: the net error's retry redeems them once it is back.
+            ParseServerStandIn.offline = true;
             mail.OnRedeemButtonClick(null);
+            GenericGuiErrorMessage message = null;
+            Assert.True(RunUntil(() => (message = (GenericGuiErrorMessage)UnityEngine.Object.FindObjectOfType(typeof(GenericGuiErrorMessage))) != null));
+            ParseServerStandIn.offline = false;
+            message.OnRetryButtonClick(null);
             Assert.True(RunUntil(() => redeemed));
         }
         finally

@@ -230,11 +230,13 @@ namespace Lanviria {
 
                     if (t.IsFaulted || t.IsCanceled) {
                         Parse.ParseException error = null;
-                        foreach (var e in t.Exception.InnerExceptions) {
-                            // Keeps only the first inner exception. A cast to ParseException
-                            // throws if it is another kind.
-                            error = (Parse.ParseException)e; // Scope it outside of this loop
-                            break;
+                        if (t.Exception != null) {
+                            foreach (var e in t.Exception.InnerExceptions) {
+                                // Keeps only the first inner exception; another kind leaves it
+                                // null.
+                                error = e as Parse.ParseException; // Scope it outside of this loop
+                                break;
+                            }
                         }
                         Loom.QueueOnMainThread(() => {
                             Helpers.Log(TAG + ": ParseRedeemGiftsAndFulfillRequests - took " + totalSeconds + "s.  Failed with error.Message: '" + (error != null ? error.Message : null) + "', and error.Code: " + (error != null ? error.Code.ToString() : null) );
