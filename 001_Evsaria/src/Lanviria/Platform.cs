@@ -141,19 +141,22 @@ namespace Lanviria
                     {
                         //We're faulted!  This means that accessing .Result will throw!  We must handle this situation accordingly!
                         Parse.ParseException error = null;
-                        // Only the first inner exception is used and it is cast to ParseException;
-                        // any other exception type throws here.
-                        using (IEnumerator<Exception> innerExceptions = t.Exception.InnerExceptions.GetEnumerator())
+                        // Only the first inner exception is used; a cancelled task has none, and
+                        // any other exception type leaves it null.
+                        if (t.Exception != null)
                         {
-                            if (innerExceptions.MoveNext())
+                            using (IEnumerator<Exception> innerExceptions = t.Exception.InnerExceptions.GetEnumerator())
                             {
-                                error = (Parse.ParseException) innerExceptions.Current;
+                                if (innerExceptions.MoveNext())
+                                {
+                                    error = innerExceptions.Current as Parse.ParseException;
+                                }
                             }
                         }
 
                         Loom.QueueOnMainThread( () =>
                         {
-                            Helpers.Log(Platform.TAG + ": ParseDoFetchFromServer - took " + totalSeconds + "s.  Failed with error.Message: '" + error.Message + "', and error.Code: " + error.Code);
+                            Helpers.Log(Platform.TAG + ": ParseDoFetchFromServer - took " + totalSeconds + "s.  Failed with error.Message: '" + (error != null ? error.Message : null) + "', and error.Code: " + (error != null ? error.Code.ToString() : null));
 
                             //Due to net error handling, we've got to go under main thread
                             NetErrorSystem.instance.AddError(ParseRetryFetchFromServer, paramsDict);
