@@ -146,11 +146,12 @@ namespace Evsaria
 
 					if (t.IsFaulted || t.IsCanceled) {
 						ParseException error = null;
-						// Only the first inner exception is used, and the cast throws if it is not
-						// a ParseException.
-						foreach (var e in t.Exception.InnerExceptions) {
-							error = (ParseException) e;
-							break;
+						// Only the first inner exception is used; another kind leaves it null.
+						if (t.Exception != null) {
+							foreach (var e in t.Exception.InnerExceptions) {
+								error = e as ParseException;
+								break;
+							}
 						}
 
 						Loom.QueueOnMainThread(() => {

@@ -96,10 +96,13 @@ namespace Lanviria
 					if( t.IsFaulted || t.IsCanceled )
 					{
 						ParseException error = null;
-						foreach( var e in t.Exception.InnerExceptions )
+						if( t.Exception != null )
 						{
-							error = e as ParseException;
-							break;
+							foreach( var e in t.Exception.InnerExceptions )
+							{
+								error = e as ParseException;
+								break;
+							}
 						}
 						Loom.QueueOnMainThread( () =>
 						{
