@@ -217,10 +217,18 @@ public class JourneyTests : LevelWorld
         Assert.True(slots[1].lockSprite.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void PlayingALevelSpendsEnergyAndLoadsItsScene()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void PlayingALevelSpendsEnergyAndLoadsItsScene(bool energyDisplayShown)
     {
         Main main = JourneyAfterWinning(1, "Level001", "Level002");
+        if (!energyDisplayShown)
+        {
+            // A journey screen with no energy display: no icon flies to it.
+            UnityEngine.Object.Destroy(m_JourneyGui.universalGuiEnergy.gameObject);
+            Frames(1);
+        }
         m_Nodes["Level002"].OnButtonClick(null);
         Objective().OnPlayButtonPress(null);
         Assert.True(RunUntil(() => main.state == Main.State.Game && Application.loadedLevelName == "Level002"));

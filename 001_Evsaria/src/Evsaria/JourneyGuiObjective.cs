@@ -232,14 +232,18 @@ namespace Evsaria
 				m_PlayButton.isEnabled = false;
 				m_CancelButton.gameObject.SetActive(false);
 				AudioController.StopMusic(animTime);
-				// With no energy display on screen no icon flies, so the flight-complete event
-				// that starts the level is not raised here.
+				// With no energy display on screen no icon flies, so the level is started here
+				// without waiting for a flight.
 				if (null != JourneyGui.instance.universalGuiEnergy)
 				{
 				GenericGuiFlyingIcon icon = GenericGuiFlyingIcon.Create(m_PrefabFlyingEnergyIcon, UICamera.mainCamera.transform);
 				icon.Trigger(
 					JourneyGui.instance.universalGuiEnergy.GetComponent<UniversalGuiEnergy>().displayIconSprite.transform.position,
 						m_PlayButtonEnergyIcon.gameObject, animTime);
+				}
+				else
+				{
+					HandleIconFlightCompleteEvent(System.EventArgs.Empty);
 				}
 			}
 		}
