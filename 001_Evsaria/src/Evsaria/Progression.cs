@@ -385,12 +385,12 @@ namespace Evsaria
 				InitNewUserWithFirstLocalLevelEntry();
 			}
 
+			// Set before the event is sent, so handlers of LocalProgressionLoadedEvent see
+			// isLocalReady as true.
+			m_IsLocalReady = true;
+
 			Helpers.Log(TAG + ": LoadFromDisk bout to send event");
 			SafeSendEvent(LocalProgressionLoadedEvent, new EventArgsUserBoolString(m_OwnerUser, true, null));
-
-			// Set after the event is sent, so handlers of LocalProgressionLoadedEvent still see
-			// isLocalReady as false.
-			m_IsLocalReady = true;
 
 			return progressionWasReplaced;
 		}
