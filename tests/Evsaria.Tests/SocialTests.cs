@@ -249,6 +249,9 @@ public class SocialTests : World
         // A friend made since the community loaded: the cache misses and fetches it again.
         FacebookStandIn.friends["200001"] = "Dana";
         row.PopulateWithBaasId(newFriend.ObjectId, 700, 3);
+        // Meanwhile Casey turns out to have no Facebook id: the waiting row does not take her picture.
+        main.user.SendAcquiredFriendEvent(new[] { "friendCase", "Casey", null, "Casey" });
+        Assert.Equal("Prepping", GetField(rowImage, "m_State").ToString());
         Assert.True(RunUntil(() => ((UILabel)GetField(row, "m_NameLabel")).text == newFriend.Username));
         Assert.True(RunUntil(() => ((UITexture)GetField(rowImage, "m_ProfileTexture")).mainTexture != null));
 

@@ -33,8 +33,8 @@ public class UniversalGuiProfileImage : MonoBehaviour {
 	private void HandleRefreshedProfileEvent(EventArgsProfile args_) {
 		if (args_.profile != null) {
 			// Matches on either id; m_FbId is always cleared by PopulateWithBaasId, so in this
-			// code the match is by baas id.
-			if ((args_.profile.fbId == m_FbId) || (args_.profile.baasId == m_BaasId)) {
+			// code the match is by baas id (a cleared fb id matches no profile).
+			if ((m_FbId != null && args_.profile.fbId == m_FbId) || (args_.profile.baasId == m_BaasId)) {
 				Helpers.Log(TAG + ": HandleRefreshedProfileEvent Refreshing our stuffs: m_FbId: " + m_FbId + ", m_BaasId: " + m_BaasId);
 				m_ProfileTexture.mainTexture = args_.profile.picture;
 				ChangeState(State.ShowingActual);
