@@ -228,7 +228,9 @@ public class MiscTests : World
         {
             GameObject coins = new GameObject("Coins");
             coins.transform.position = new Vector3(5, 3, 0);
-            GenericGuiFlyingIcon icon = GenericGuiFlyingIcon.Create(Resources.Load("GenericGuiFlyingIcon") as GameObject, new GameObject("Hud").transform);
+            GameObject hud = new GameObject("Hud");
+            hud.transform.position = new Vector3(-2, 1, 0);
+            GenericGuiFlyingIcon icon = GenericGuiFlyingIcon.Create(Resources.Load("GenericGuiFlyingIcon") as GameObject, hud.transform);
             UISprite sprite = (UISprite)GetField(icon, "m_IconSprite");
             Assert.False(sprite.gameObject.activeSelf);
 
@@ -237,6 +239,7 @@ public class MiscTests : World
             Frames(70);
             Assert.Equal(1, completed);
             Assert.True(Vector3.Distance(coins.transform.position, sprite.transform.position) < 0.01f);
+            Assert.True(Vector3.Distance(coins.transform.lossyScale, sprite.transform.lossyScale) < 0.01f);
         }
         finally
         {

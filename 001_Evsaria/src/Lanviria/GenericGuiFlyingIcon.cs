@@ -112,12 +112,13 @@ namespace Lanviria
             return transform.InverseTransformPoint(m_DestGob.transform.position);
         }
         /// <summary>
-        /// The target's lossy scale is passed through InverseTransformPoint as if it were a point,
-        /// so the result also depends on this transform's position.
+        /// The target's lossy scale divided by this transform's, the local scale under this object
+        /// that matches the target's size wherever this object is placed.
         /// </summary>
         private Vector3 ComputeDestScale()
         {
-            return transform.InverseTransformPoint(m_DestGob.transform.lossyScale);
+            Vector3 ownScale = transform.lossyScale;
+            return Vector3.Scale(m_DestGob.transform.lossyScale, new Vector3(1f / ownScale.x, 1f / ownScale.y, 1f / ownScale.z));
         }
 
         /// <summary>
