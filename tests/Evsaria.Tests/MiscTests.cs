@@ -306,6 +306,13 @@ public class MiscTests : World
         PresentationEffect.HaltAll(popup);
         Assert.False(glow.isPlaying);
         Assert.False(glow.gameObject.activeSelf);
+
+        // After a 1 s delay the outro plays its full 3 s.
+        Assert.Equal(4f, PresentationEffect.TriggerAll(popup, "Outro", 1f));
+        Frames(200);
+        Assert.True(outro.isPlaying);
+        Frames(70);
+        Assert.False(outro.isPlaying);
     }
 }
 

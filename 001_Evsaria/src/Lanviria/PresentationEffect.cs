@@ -177,9 +177,10 @@ namespace Lanviria
 							m_Particles[i].particleSystem.Play(true);
 						}
 
-						if (epilepsyTime < m_Particles[i].duration)
+						// Particle time plus delay, as for animations; a duration of -1 adds nothing.
+						if (m_Particles[i].duration >= 0 && epilepsyTime < m_Particles[i].duration + m_Delay)
 						{
-							epilepsyTime = m_Particles[i].duration;
+							epilepsyTime = m_Particles[i].duration + m_Delay;
 						}
 					}
 					else
@@ -242,7 +243,7 @@ namespace Lanviria
 						}
 						
 						// Remaining clip time plus delay; a 2 s clip at 0.25 with a 1 s delay
-						// gives 2.5 s. Particle durations have no delay added.
+						// gives 2.5 s.
 						animationDuration = m_Animations[i].animationClip.length * (1f - m_StartPercent) + m_Delay;
 						if (epilepsyTime < animationDuration)
 						{
