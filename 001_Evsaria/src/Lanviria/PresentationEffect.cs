@@ -96,8 +96,8 @@ namespace Lanviria
 					m_Animations[i].gob.animation.playAutomatically = false;
 				}
 
-				// Does not check gob for null, unlike the line above.
-				if (m_Animations[i].disableGobBeforeTrigger)
+				// A missing gob is skipped here, as Trigger only warns about it.
+				if (m_Animations[i].gob != null && m_Animations[i].disableGobBeforeTrigger)
 				{
 					m_Animations[i].gob.SetActive(false);
 				}
@@ -105,7 +105,7 @@ namespace Lanviria
 			
 			for (int i = 0; i < m_Particles.Length; i++)
 			{
-				if (m_Particles[i].disableGobBeforeTrigger)
+				if (m_Particles[i].particleSystem != null && m_Particles[i].disableGobBeforeTrigger)
 				{
 					m_Particles[i].particleSystem.gameObject.SetActive(false);
 				}
