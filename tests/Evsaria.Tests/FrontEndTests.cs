@@ -238,7 +238,10 @@ public class FrontEndTests : World
         Assert.Contains("version " + CurrentBundleVersion.version, mail.body);
 
         EngineHost.Reset();
+        // A settings menu already in the scene hears the settings load while Main creates them.
+        Place<UniversalGuiSettings>();
         LoadFirstScene();
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Lanviria.Settings>());
         settings = (UniversalGuiSettings)GetField(Place<FrontEndGui>(), "m_UniversalGuiSettings");
         Frames(1);
         settings.OnSettingsButtonClick(null);

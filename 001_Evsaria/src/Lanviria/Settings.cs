@@ -81,6 +81,8 @@ namespace Lanviria
 
     private void Awake()
     {
+      // Set before loading, so a SettingsLoadedEvent listener reading instance gets this one.
+      m_Instance = this;
       LoadFromDisk();
     }
 
