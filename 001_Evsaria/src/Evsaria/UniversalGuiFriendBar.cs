@@ -422,9 +422,7 @@ namespace Evsaria
                             m_LoadingSpinnerSprite.gameObject.SetActive(false);
                             m_FacebookInvitePopupBackground.gameObject.SetActive(false);
                             Lanviria.PresentationEffect.TriggerAll(m_Root.gameObject, "Intro");
-                            // This effect targets the prompt object, which was just made inactive
-                            // above.
-                            Lanviria.PresentationEffect.TriggerAll(m_FacebookPromptGob, "IntroFacebookInviteButton");
+                            Lanviria.PresentationEffect.TriggerAll(m_FacebookInviteGob, "IntroFacebookInviteButton");
                         }
                         break;
 
