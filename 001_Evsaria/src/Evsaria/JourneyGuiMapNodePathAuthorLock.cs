@@ -33,7 +33,7 @@ namespace Evsaria
 			// Every edit-mode frame forces this object back to the local origin with identity
 			// rotation and unit scale, so it cannot be moved by hand.
 			this.transform.localPosition = Vector3.zero;
-			this.transform.rotation = Quaternion.identity;
+			this.transform.localRotation = Quaternion.identity;
 			this.transform.localScale = Vector3.one;
 		}
 	}
