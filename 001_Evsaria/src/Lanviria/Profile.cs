@@ -58,7 +58,7 @@ namespace Lanviria
         /// <summary>
         /// Reports only whether a picture is set, not its contents.
         /// </summary>
-        public String ToString()
+        public override String ToString()
         {
             return "baasId: '" + m_BaasId + "', baasName: '" + m_BaasName + "', fbId: '" + m_FbId + "', friendlyName: '" + m_FriendlyName + "', picture: '" + (m_Picture != null) + "'";
         }
