@@ -164,10 +164,14 @@ namespace Lanviria
 		}
 
 		/// <summary>
-		/// Destroys the subsystem components that Create added alongside this one.
+		/// Destroys the subsystem components that Create added alongside this one, and drops the
+		/// GameCenter handlers that InitializeGameCenter added.
 		/// </summary>
 		protected void OnDestroy()
 		{
+			GameCenterManager.playerAuthenticatedEvent -= HandleGameCenterPlayerAuthenticatedEvent;
+			GameCenterManager.playerFailedToAuthenticateEvent -= HandleGameCenterFailedToAuthenticateEvent;
+			GameCenterManager.playerLoggedOutEvent -= HandleGameCenterPlayerLoggedOutEvent;
 			Destroy(m_UserBaasShim);
 			Destroy(m_Progression);
 			Destroy(m_Inventory);
