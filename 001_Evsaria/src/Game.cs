@@ -604,7 +604,7 @@ public class Game : MonoBehaviour
 	//--------------------------------------------------------------------------
 	private void HandleHudGuiBallsCanceledNeedMoreBallsEvent(EventArgs args_)
 	{
-		ChangeState(State.ShowingGameOver);
+		ChangeState(State.ShowingGameOverStarted);
 	}
 
 	//--------------------------------------------------------------------------
@@ -1051,7 +1051,7 @@ public class Game : MonoBehaviour
 				case State.ShowingOutOfBalls:
 				{
 					// Out of balls freezes time; the ball shop then resumes play or moves on to
-					// ShowingGameOver.
+					// ShowingGameOverStarted.
 					Pause(true);
 					
 					SafeSendEvent<EventArgs>(ShowingOutOfBallsEvent, EventArgs.Empty);

@@ -264,11 +264,23 @@ public class ScoringTests : LevelWorld
         Play();
         HudGuiBalls balls = (HudGuiBalls)GetField(m_HudGui, "m_HudGuiBalls");
         HudGuiGameOver gameOver = (HudGuiGameOver)GetField(m_HudGui, "m_HudGuiGameOver");
+        Collect(m_Pins[0]);
         ball.transform.position = new Vector3(0f, -11f, 0f);
         Frames(2);
 
+        // The failed round is tallied and recorded before its screen shows.
         balls.gameObject.SendMessage("OnMenuCancelButtonClick", balls.gameObject);
-        Assert.Equal(Game.State.ShowingGameOver, game.state);
+        Assert.Equal(10, game.scoringSystem.finalTotalScore);
+        Assert.Contains(FlurryStandIn.events, e => e.StartsWith("Level001_end {reason=failed") && e.Contains("deaths=1"));
+        ProgressionJourneyEntryLevel entry = (ProgressionJourneyEntryLevel)Main.instance.user.progression.FindEntryByNodeName("Level001");
+        Assert.Equal(new object[] { false, 1 }, new object[] { entry.isComplete, entry.attempts });
+        // The failure screen follows, with no exit rewards and no error on the way.
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.IO.TextWriter stdout = Console.Out;
+        Console.SetOut(log);
+        try { Assert.True(RunUntil(() => game.state == Game.State.ShowingGameOver)); }
+        finally { Console.SetOut(stdout); }
+        Assert.DoesNotContain("Exception", log.ToString());
         Assert.Equal("ShowingFailure", GetField(gameOver, "m_State").ToString());
         Assert.True(((GameObject)GetField(gameOver, "m_FailureMenuGob")).activeSelf);
         Assert.Equal("Hidden", GetField(balls, "m_State").ToString());

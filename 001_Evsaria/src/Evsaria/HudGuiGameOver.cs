@@ -236,6 +236,11 @@ namespace Evsaria
 
       // Trigger the reward.
       List<ExitReward> rewards = Game.instance.GetObtainedExitRewards();
+      // A failed round obtains no rewards: the list is null.
+      if (null == rewards)
+      {
+        yield break;
+      }
       float spacing = 140.0f;
       // With no rewards the width is -140, but the loops below then do nothing.
       float width = (rewards.Count - 1) * spacing;
