@@ -70,9 +70,15 @@ public class ScoringTests : LevelWorld
             Assert.Equal(3, scoring.multiplier);
             ball.ReleaseCapture();
 
-            // The alive timer runs out: the reset sound plays and it decays 3 -> 2 -> 1 (idle).
+            // The alive timer runs out: the reset sound plays and it decays 3 -> 2 -> 1 (idle),
+            // a pause while decaying costing no step.
             Frames(185);
             Assert.True(AudioController.IsPlaying(SFX_RESET));
+            Assert.Equal(2, scoring.multiplier);
+            ball.capturerToy = m_Pins[3];
+            Frames(2);
+            ball.ReleaseCapture();
+            Frames(1);
             Assert.Equal(2, scoring.multiplier);
             Frames(60);
             Assert.Equal(1, scoring.multiplier);

@@ -383,10 +383,13 @@ namespace Evsaria {
 					case State.Alive: SafeSendEvent(MultiplierAliveEvent, EventArgs.Empty); break;
 
 					case State.Decay:
-						// Entering Decay drops the multiplier at once, then waits m_DecayDuration
-						// before each further step.
-						DecayMultiplier();
-						m_DecayTimer = m_DecayDuration;
+						// Entering Decay from Alive drops the multiplier at once, then waits
+						// m_DecayDuration before each further step; resuming from Suspended keeps
+						// the step's remaining time.
+						if (m_PrevState != State.Suspended) {
+							DecayMultiplier();
+							m_DecayTimer = m_DecayDuration;
+						}
 						break;
 
 					case State.Suspended: SafeSendEvent(MultiplierSuspendedEvent, EventArgs.Empty); break;
