@@ -70,9 +70,9 @@ public class InputController : MonoBehaviour
     private bool m_DidSingleTap;
     /// <summary>
     /// Squared threshold, 5% of screen width; on a 1000 px wide screen a tap may travel under 50
-    /// px, compared as 2500.
+    /// px, compared as 2500. Set each frame from the current screen width.
     /// </summary>
-    private float m_TapVectorSqrMagnitue = Screen.width * 0.05f * Screen.width * 0.05f;
+    private float m_TapVectorSqrMagnitue;
     private float m_MaxTapDuration = 0.5f;
 
     // Swipe Logic
@@ -85,7 +85,7 @@ public class InputController : MonoBehaviour
     /// Squared swipe threshold, 10% of screen width; on a 1000 px screen a swipe must exceed 100 px
     /// (10000 squared). Moves between 5% and 10% are neither tap nor swipe.
     /// </summary>
-    private float m_SwipeVectorSqrMagnitude = Screen.width * 0.1f * Screen.width * 0.1f;
+    private float m_SwipeVectorSqrMagnitude;
     private bool m_SwipeInvalid;
 
     // Touch hits from Physics2D.OverlapPointNonAlloc
@@ -156,6 +156,9 @@ public class InputController : MonoBehaviour
         {
             PollMouse();
         }
+        // The screen's width may change (resolution, orientation), so the thresholds follow it.
+        m_TapVectorSqrMagnitue = Screen.width * 0.05f * Screen.width * 0.05f;
+        m_SwipeVectorSqrMagnitude = Screen.width * 0.1f * Screen.width * 0.1f;
         // Taps are evaluated before UI filtering, so a release over UI can still record a tap;
         // swipes run after and see the suppressed flags.
         UpdateTap();

@@ -154,6 +154,18 @@ public class MiscTests : World
         Feed(100, 300, TouchPhase.Ended);
         Assert.True(input.isSwipe);
         Assert.Equal(new Vector3(0, 200, 0), input.GetVectorFromTouchDownToTouchUp());
+        // Turned to landscape, the thresholds follow the wider screen: 80 px is no swipe there.
+        Screen.SetResolution(1136, 640, true);
+        try
+        {
+            Feed(100, 100, TouchPhase.Began);
+            Feed(100, 180, TouchPhase.Ended);
+            Assert.False(input.isSwipe);
+        }
+        finally
+        {
+            Screen.SetResolution(640, 1136, true);
+        }
 
         // A touch that begins over a UI layer is the UI's, even when it ends over the game.
         GameObject button = new GameObject("Button");
