@@ -293,6 +293,36 @@ public class ScoringTests : LevelWorld
     }
 
     [Fact]
+    public void AfterAGameResetAWinTalliesWithoutItsButtonsAndThenOffersTheNextLevel()
+    {
+        Prepare(startingBallCount: 1);
+        CollectorBucket exit = PlaceExit(3, 3, 500);
+        HudGuiGameOver gameOver = PrepareGameOverTally();
+        GameObject buttons = (GameObject)GetField(gameOver, "m_ButtonsGob");
+        GameObject nextLevel = ((UIButton)GetField(gameOver, "m_NextLevelButton")).gameObject;
+        System.Reflection.MethodInfo reset = typeof(Game).GetMethod("GameReset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Play();
+        exit.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
+        Assert.True(RunUntil(() => "ShowingSuccess" == GetField(gameOver, "m_State").ToString()));
+
+        // The next game is lost, and the one after won.
+        reset.Invoke(game, null);
+        Play();
+        ball.transform.position = new Vector3(0f, -11f, 0f);
+        Frames(2);
+        ((HudGuiBalls)GetField(m_HudGui, "m_HudGuiBalls")).gameObject.SendMessage("OnMenuCancelButtonClick", null);
+        Assert.True(RunUntil(() => "ShowingFailure" == GetField(gameOver, "m_State").ToString()));
+        Assert.False(nextLevel.activeSelf);
+        reset.Invoke(game, null);
+        Play();
+        exit.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
+        Assert.True(RunUntil(() => "TransitionToSuccess" == GetField(gameOver, "m_State").ToString()));
+        Assert.False(buttons.activeSelf);
+        Assert.True(RunUntil(() => "ShowingSuccess" == GetField(gameOver, "m_State").ToString()));
+        Assert.True(buttons.activeSelf && nextLevel.activeSelf);
+    }
+
+    [Fact]
     public void GreenGoalMetOpensTheCollectorBucketTutorialAndTheBucketEffects()
     {
         Prepare();

@@ -189,6 +189,7 @@ namespace Evsaria
             NGUITools.SetActive(m_BackgroundOverlayGob, true);
             NGUITools.SetActive(m_PortalVisualsGob, true);
             NGUITools.SetActive(m_ButtonsGob, true);
+            m_NextLevelButton.gameObject.SetActive(true);
             NGUITools.SetActive(m_MathBackgroundVisualsGob, true);
             PresentationEffect.TriggerAll(m_MathBackgroundVisualsGob, "MathBackgroundIntro");
             NGUITools.SetActive(m_BallVisualsGob, true);
@@ -206,7 +207,8 @@ namespace Evsaria
             PresentationEffect.TriggerAll(m_FailureMenuGob, "FailureIntro");
             PresentationEffect.TriggerAll(m_JourneyButton.gameObject, "ButtonIntro");
             PresentationEffect.TriggerAll(m_RestartButton.gameObject, "ButtonIntro");
-            // Failure offers only back and retry; the next-level button is switched off here.
+            // Failure offers only back and retry; the next-level button is switched off here and
+            // back on when a success shows.
             m_NextLevelButton.gameObject.SetActive(false);
             SafeSendEvent(ShowingFailureEvent, System.EventArgs.Empty);
           }
@@ -291,6 +293,7 @@ namespace Evsaria
       NGUITools.SetActive(m_SuccessFinalScoreLabel.gameObject, true);
       NGUITools.SetActive(m_PortalVisualsGob, false);
       NGUITools.SetActive(m_BackgroundOverlayGob, false);
+      NGUITools.SetActive(m_ButtonsGob, false);
       ShowStarBackgrounds(false);
 
       PresentationEffect.HaltAll(m_SuccessFinalScoreLabel.gameObject, "Pulse");
