@@ -73,15 +73,15 @@ namespace Evsaria
 		}
 		
 		/// <summary>
-		/// Sends a resume only when the last show paused. That flag stays set after hiding, so
-		/// hiding again resends the resume.
+		/// Sends a resume only when this hide ends a show that paused; a hand already hidden sends
+		/// none.
 		/// </summary>
 		private void HandleHideEvent (EventArgs args_)
 		{
-			ChangeState (State.Hidden);
+			bool didHide = ChangeState (State.Hidden);
 			
 			// Exclude include guard if this is a spawn trigger
-			if (m_DoesPause)
+			if (didHide && m_DoesPause)
 			{
 				SafeSendBaseResumeEvent();
 			}
