@@ -63,10 +63,10 @@ public class FpsDisplay : MonoBehaviour
 
     void Update()
     {
-        timeleft -= Time.deltaTime;
-        // timeScale / deltaTime is an instantaneous fps in scaled time. For example, at timeScale
-        // 1 and deltaTime 0.02 it adds 50.
-        accum += Time.timeScale / Time.deltaTime;
+        timeleft -= Time.unscaledDeltaTime;
+        // 1 / unscaledDeltaTime is an instantaneous fps that a paused time scale does not stop.
+        // For example, a frame of 0.02 seconds adds 50.
+        accum += 1.0F / Time.unscaledDeltaTime;
         ++frames;
 
         // Interval ended - update GUI text and start new interval

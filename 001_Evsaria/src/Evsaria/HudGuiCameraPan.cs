@@ -89,6 +89,11 @@ public class HudGuiCameraPan : MonoBehaviour
 
 	private void HandleHideEvent(EventArgs args_)
 	{
+		// A drag cut short by a reset or game over still finishes its pan for listeners.
+		if (m_State == State.ShowingInteraction)
+		{
+			SafeSendEvent(PlayerPanFinishedEvent, EventArgs.Empty);
+		}
 		ChangeState(State.Hidden);
 	}
 

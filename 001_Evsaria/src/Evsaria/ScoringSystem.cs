@@ -341,6 +341,7 @@ namespace Evsaria {
 		private void GameReset() {
 			m_Score = 0;
 			m_FinalPinScore = 0;
+			m_BaseCollectorBucketScore = 0;
 			m_FinalCollectorBucketScore = 0;
 			m_FinalTotalScore = 0;
 			m_Multiplier = 1;
