@@ -70,9 +70,15 @@ public class ScoringTests : LevelWorld
             Assert.Equal(3, scoring.multiplier);
             ball.ReleaseCapture();
 
-            // The alive timer runs out: the reset sound plays and it decays 3 -> 2 -> 1 (idle).
+            // The alive timer runs out: the reset sound plays and it decays 3 -> 2 -> 1 (idle),
+            // a pause while decaying costing no step.
             Frames(185);
             Assert.True(AudioController.IsPlaying(SFX_RESET));
+            Assert.Equal(2, scoring.multiplier);
+            ball.capturerToy = m_Pins[3];
+            Frames(2);
+            ball.ReleaseCapture();
+            Frames(1);
             Assert.Equal(2, scoring.multiplier);
             Frames(60);
             Assert.Equal(1, scoring.multiplier);
@@ -264,14 +270,56 @@ public class ScoringTests : LevelWorld
         Play();
         HudGuiBalls balls = (HudGuiBalls)GetField(m_HudGui, "m_HudGuiBalls");
         HudGuiGameOver gameOver = (HudGuiGameOver)GetField(m_HudGui, "m_HudGuiGameOver");
+        Collect(m_Pins[0]);
         ball.transform.position = new Vector3(0f, -11f, 0f);
         Frames(2);
 
+        // The failed round is tallied and recorded before its screen shows.
         balls.gameObject.SendMessage("OnMenuCancelButtonClick", balls.gameObject);
-        Assert.Equal(Game.State.ShowingGameOver, game.state);
+        Assert.Equal(10, game.scoringSystem.finalTotalScore);
+        Assert.Contains(FlurryStandIn.events, e => e.StartsWith("Level001_end {reason=failed") && e.Contains("deaths=1"));
+        ProgressionJourneyEntryLevel entry = (ProgressionJourneyEntryLevel)Main.instance.user.progression.FindEntryByNodeName("Level001");
+        Assert.Equal(new object[] { false, 1 }, new object[] { entry.isComplete, entry.attempts });
+        // The failure screen follows, with no exit rewards and no error on the way.
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.IO.TextWriter stdout = Console.Out;
+        Console.SetOut(log);
+        try { Assert.True(RunUntil(() => game.state == Game.State.ShowingGameOver)); }
+        finally { Console.SetOut(stdout); }
+        Assert.DoesNotContain("Exception", log.ToString());
         Assert.Equal("ShowingFailure", GetField(gameOver, "m_State").ToString());
         Assert.True(((GameObject)GetField(gameOver, "m_FailureMenuGob")).activeSelf);
         Assert.Equal("Hidden", GetField(balls, "m_State").ToString());
+    }
+
+    [Fact]
+    public void AfterAGameResetAWinTalliesWithoutItsButtonsAndThenOffersTheNextLevel()
+    {
+        Prepare(startingBallCount: 1);
+        CollectorBucket exit = PlaceExit(3, 3, 500);
+        HudGuiGameOver gameOver = PrepareGameOverTally();
+        GameObject buttons = (GameObject)GetField(gameOver, "m_ButtonsGob");
+        GameObject nextLevel = ((UIButton)GetField(gameOver, "m_NextLevelButton")).gameObject;
+        System.Reflection.MethodInfo reset = typeof(Game).GetMethod("GameReset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Play();
+        exit.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
+        Assert.True(RunUntil(() => "ShowingSuccess" == GetField(gameOver, "m_State").ToString()));
+
+        // The next game is lost, and the one after won.
+        reset.Invoke(game, null);
+        Play();
+        ball.transform.position = new Vector3(0f, -11f, 0f);
+        Frames(2);
+        ((HudGuiBalls)GetField(m_HudGui, "m_HudGuiBalls")).gameObject.SendMessage("OnMenuCancelButtonClick", null);
+        Assert.True(RunUntil(() => "ShowingFailure" == GetField(gameOver, "m_State").ToString()));
+        Assert.False(nextLevel.activeSelf);
+        reset.Invoke(game, null);
+        Play();
+        exit.gameObject.SendMessage("OnTriggerEnter2D", ball.collider2D);
+        Assert.True(RunUntil(() => "TransitionToSuccess" == GetField(gameOver, "m_State").ToString()));
+        Assert.False(buttons.activeSelf);
+        Assert.True(RunUntil(() => "ShowingSuccess" == GetField(gameOver, "m_State").ToString()));
+        Assert.True(buttons.activeSelf && nextLevel.activeSelf);
     }
 
     [Fact]

@@ -341,6 +341,7 @@ namespace Evsaria {
 		private void GameReset() {
 			m_Score = 0;
 			m_FinalPinScore = 0;
+			m_BaseCollectorBucketScore = 0;
 			m_FinalCollectorBucketScore = 0;
 			m_FinalTotalScore = 0;
 			m_Multiplier = 1;
@@ -383,10 +384,13 @@ namespace Evsaria {
 					case State.Alive: SafeSendEvent(MultiplierAliveEvent, EventArgs.Empty); break;
 
 					case State.Decay:
-						// Entering Decay drops the multiplier at once, then waits m_DecayDuration
-						// before each further step.
-						DecayMultiplier();
-						m_DecayTimer = m_DecayDuration;
+						// Entering Decay from Alive drops the multiplier at once, then waits
+						// m_DecayDuration before each further step; resuming from Suspended keeps
+						// the step's remaining time.
+						if (m_PrevState != State.Suspended) {
+							DecayMultiplier();
+							m_DecayTimer = m_DecayDuration;
+						}
 						break;
 
 					case State.Suspended: SafeSendEvent(MultiplierSuspendedEvent, EventArgs.Empty); break;
