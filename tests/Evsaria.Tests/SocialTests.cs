@@ -155,7 +155,12 @@ public class SocialTests : World
         Frames(5);
         Assert.Equal(loadedAt, main.user.communityBaasShim.lastRefreshDateTime);
         SetField(main.user.communityBaasShim, "m_LastRefreshDateTime", loadedAt.AddMinutes(-6));
+        // Offline, the fetch fails with the net error; its retry, with the network back, loads.
+        ParseServerStandIn.offline = true;
         main.gameObject.SendMessage("OnApplicationPause", false);
+        Assert.True(RunUntil(() => GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage") != null));
+        ParseServerStandIn.offline = false;
+        ((GenericGuiErrorMessage)GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage")).OnRetryButtonClick(null);
         Assert.True(RunUntil(() => main.user.communityBaasShim.lastRefreshDateTime > loadedAt && !main.user.communityBaasShim.isBusyFetchingCommunity));
     }
 

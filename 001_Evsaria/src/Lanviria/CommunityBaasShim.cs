@@ -191,14 +191,16 @@ namespace Lanviria
 							ParseException error = null;
 							
 							// Only the first inner exception is reported.
-							foreach( Exception e in t.Exception.InnerExceptions ) {
-                                error = (ParseException)e;
-								break;
+							if( null != t.Exception ) {
+								foreach( Exception e in t.Exception.InnerExceptions ) {
+									error = e as ParseException;
+									break;
+								}
 							}
 
 							Loom.QueueOnMainThread( () => {
 								Helpers.Log( TAG + ": ParseDoFetchAllFromServer - took "
-								            + totalSeconds + "s.  Failed with error.Message: '" + error.Message + "', and error.Code: " + error.Code);
+								            + totalSeconds + "s.  Failed with error.Message: '" + ( ( error != null ) ? error.Message : null ) + "', and error.Code: " + ( ( error != null ) ? error.Code.ToString() : null ) );
 
 								NetErrorSystem.instance.AddError( ParseRetryFetchAllFromServer, null );
 							});
