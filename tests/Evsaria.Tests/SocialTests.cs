@@ -150,6 +150,15 @@ public class SocialTests : World
         Assert.Equal(new[] { "friendCase:300" }, Board(main, "Bonus001"));
         Assert.Equal(new[] { "friendBlak:2", "friendCase:1" }, Board(main, "Journey"));
 
+        // A node the server sends as null gives an empty board; the rest still load.
+        main.user.communityBaasShim.DistributeResponseData(Row("leaderboards_l_and_g", Row("Level001", Row("friendBlak", 1200L), "Level003", null), "leaderboards_b", Row("Bonus002", Row("friendCase", 400L))));
+        Assert.Equal(new[] { "friendCase:400" }, Board(main, "Bonus002"));
+        Assert.Equal(new[] { "friendBlak:1" }, Board(main, "Journey"));
+        CommunityLeaderboard level003;
+        List<CommunityLeaderboard.RankEntryPair> top;
+        Assert.True(main.user.communityLeaderboardSystem.TryGetLeaderboard("Level003", out level003));
+        Assert.False(level003.TryGetTopAndAdjecentEntries(main.user, out top));
+
         DateTime loadedAt = main.user.communityBaasShim.lastRefreshDateTime;
         main.gameObject.SendMessage("OnApplicationPause", false);
         Frames(5);

@@ -102,7 +102,7 @@ namespace Lanviria
 			int			fromRivalOffset	= (rivalOffset * 2) + 1;
 			int			endIndex		= maxFixedEntries + fromRivalOffset;
 
-			if( m_Entries.Count > 0 ) {
+			if( m_Entries != null && m_Entries.Count > 0 ) {
 				orderedList_ = new List<RankEntryPair>( endIndex );
 			} else {
 				orderedList_ = null;
@@ -164,7 +164,7 @@ namespace Lanviria
 		public bool TryGetNumEntriesWithValidScores( out int num_ ) {
 			num_ = 0;
 
-			for( int index = 0 ; index < m_Entries.Count ; index++ ) {
+			for( int index = 0 ; m_Entries != null && index < m_Entries.Count ; index++ ) {
 				if( m_Entries[index].score > 0 ) {
 					num_++;
 				}

@@ -180,7 +180,7 @@ namespace Lanviria
 				entries		= entry.Value.leaderboardEntries;
 
 				// run throuhd the entries on this node to check for existing or higher numbers in dictionary
-				for( int index = 0 ; index < entries.Count ; index++ ) {
+				for( int index = 0 ; entries != null && index < entries.Count ; index++ ) {
 
 					if(	highestLevelByUser.TryGetValue( entries[ index ].baasId, out myExistingNodeIndex ) ) {
 							
