@@ -291,6 +291,12 @@ public class SocialTests : World
         var rows = (List<UniversalGuiFriendBarEntry>)GetField(bar, "m_Entries");
         Assert.Equal(main.user.baasId, rows[0].baasId);
         Assert.Equal("1,500", ((UILabel)GetField(rows[0], "m_ScoreLabel")).text);
+
+        // A score for a named board goes to that board, whichever node is loaded.
+        main.loadedJourneyNodeName = "Level002";
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 1600);
+        Assert.Equal(new[] { main.user.baasId + ":1600", "friendBlak:1200", "friendCase:900" }, Board(main, "Level001"));
+        Assert.Equal(new[] { "friendBlak:800" }, Board(main, "Level002"));
     }
 
     static List<string> SavedScores(string baasId)

@@ -257,9 +257,8 @@ namespace Lanviria
 			}
 
 			CommunityLeaderboard lb;
-			// Looks up the currently loaded node's board rather than leaderboardName_; a new board
-			// is only created when that lookup fails.
-			if( !TryGetLeaderboard( Main.instance.loadedJourneyNodeName, out lb) ) {
+			// A new board is only created when the lookup fails.
+			if( !TryGetLeaderboard( leaderboardName_, out lb) ) {
 				if (leaderboardName_.StartsWith("Level") || leaderboardName_.StartsWith("Gate")) {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
 					// Add throws if a board with this name already exists in the map.
