@@ -278,7 +278,12 @@ public class SocialTests : World
     {
         Main main = LoadFirstScene();
         main.user.LogInWithFacebook();
-        Assert.True(RunUntil(() => main.user.isFullyLoggedIn && main.user.communityLeaderboardSystem.isReady));
+        Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
+        // Two wins on the level before the friends' boards have come.
+        Assert.False(main.user.communityLeaderboardSystem.isReady);
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 700);
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 600);
+        Assert.True(RunUntil(() => main.user.communityLeaderboardSystem.isReady));
         UniversalGuiFriendBar bar = Place<UniversalGuiFriendBar>();
         Frames(1);
         ClickLevelNode("Level001");

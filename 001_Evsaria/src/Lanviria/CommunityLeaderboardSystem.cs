@@ -261,11 +261,12 @@ namespace Lanviria
 			if( !TryGetLeaderboard( leaderboardName_, out lb) ) {
 				if (leaderboardName_.StartsWith("Level") || leaderboardName_.StartsWith("Gate")) {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
-					// Add throws if a board with this name already exists in the map.
-					m_CommunityLeaderboardsLevelAndGate.Add( leaderboardName_, lb );
+					// Before the data is ready the lookup fails though a board of this name may be in the
+					// map; it is replaced, as the data replaces it when it loads.
+					m_CommunityLeaderboardsLevelAndGate[ leaderboardName_ ] = lb;
 				} else if (leaderboardName_.StartsWith("Bonus")) {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
-					m_CommunityLeaderboardsBonus.Add( leaderboardName_, lb );
+					m_CommunityLeaderboardsBonus[ leaderboardName_ ] = lb;
 				} else if (leaderboardName_ == "Journey") {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
 					m_CommunityLeaderboardJourney = lb;
