@@ -317,11 +317,13 @@ public class SocialTests : World
         main.user.LogInWithFacebook();
         Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
         string me = main.user.baasId;
+        // A second, better score before the lookup of the first has come back: one row, the better score.
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1000);
+        LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1100);
         // The save is done once the board's row has come back with its id.
         Leaderboard level001 = ((Dictionary<string, Leaderboard>)GetField(LeaderboardSystem.instance, "m_Leaderboards"))["Level001"];
         Assert.True(RunUntil(() => GetField(level001, "m_ParseObject") != null && ((ParseObject)GetField(level001, "m_ParseObject")).ObjectId != null));
-        Assert.Equal(new[] { "1000" }, SavedScores(me));
+        Assert.Equal(new[] { "1100" }, SavedScores(me));
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 800);
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1300);
         Assert.True(RunUntil(() => SavedScores(me)[0] == "1300"));

@@ -48,6 +48,11 @@ namespace Lanviria
     /// query and read the previous score locally.
     /// </summary>
     private ParseObject                   m_ParseObject;
+    /// <summary>
+    /// The params of the score lookup on its way, else null; a save made meanwhile joins them
+    /// rather than starting a second lookup, which would create a second row.
+    /// </summary>
+    private Dictionary<string, object>    m_LookupParamsDict;
     //---------------------------------------------------------------------//
     // Enums
     //---------------------------------------------------------------------//
@@ -115,6 +120,19 @@ namespace Lanviria
       // Only the first save for this leaderboard queries the server for the existing row.
       if(m_ParseObject == null)
       {
+        // While the lookup is on its way this score joins its params if forced or better, so its
+        // one save ends where two saves one after the other would.
+        if(m_LookupParamsDict != null)
+        { if(Convert.ToBoolean(paramsDict_["is_forced"]) ||
+             Convert.ToInt32(paramsDict_["score"]) > Convert.ToInt32(m_LookupParamsDict["score"]))
+          { m_LookupParamsDict["score"] = paramsDict_["score"];
+            m_LookupParamsDict["is_forced"] = Convert.ToBoolean(m_LookupParamsDict["is_forced"]) ||
+                                              Convert.ToBoolean(paramsDict_["is_forced"]);
+          }
+          return;
+        }
+        m_LookupParamsDict = paramsDict_;
+
         DateTime startDateTime;
         
         startDateTime = DateTime.UtcNow;
@@ -131,37 +149,41 @@ namespace Lanviria
             TimeSpan timeSpan = DateTime.UtcNow - startDateTime;
             double totalSeconds = timeSpan.TotalSeconds;
             if(t.IsFaulted || t.IsCanceled)
-            { using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
-              { if(enumerator.MoveNext()) 
-                { ParseException e = (ParseException)enumerator.Current;
-
-                  // No row yet means no score has been posted for this leaderboard, so a new
-                  // object is made and prev_score stays unset, which makes step 1 always save.
-                  if(e.Code.ToString() == "ObjectNotFound")
-                  { Helpers.Log(TAG + ": ParseSetMyScoreStep0 - for leaderboard: '" + 
-                                m_LeaderboardName + "' took " + totalSeconds + 
-                                "s.  Parse object not found, going create a new one...");
-
-                    // Parse Object not found.  We haven't posted a score for this leaderboard yet.
-                    // Create the parse object
-                    Loom.QueueOnMainThread(() => 
-                    { m_ParseObject = new ParseObject("leaderboards");
-                      ParseSetMyScoreStep1(paramsDict_);
-                    });
-                  }
-                  else
-                  { Loom.QueueOnMainThread(() => 
-                    { Helpers.Log(TAG + ": ParseSetMyScoreStep0 - for leaderboard: '" + 
-                              m_LeaderboardName + "' took " + totalSeconds + 
-                              "s.  Failed with error.Message: '" + e.Message + 
-                              "', and error.Code: " + e.Code);
-                
-                      // The same params dictionary goes to the retry, so a retry re-runs step 0
-                      // with the same score and forced flag.
-                      NetErrorSystem.instance.AddError(ParseRetrySetMyScoreStep0, paramsDict_, null);
-                    });
-                  }
+            { ParseException e = null;
+              if(null != t.Exception)
+              { using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
+                { if(enumerator.MoveNext()) 
+                  { e = enumerator.Current as ParseException; }
                 }
+              }
+
+              // No row yet means no score has been posted for this leaderboard, so a new
+              // object is made and prev_score stays unset, which makes step 1 always save.
+              if(e != null && e.Code.ToString() == "ObjectNotFound")
+              { Helpers.Log(TAG + ": ParseSetMyScoreStep0 - for leaderboard: '" + 
+                            m_LeaderboardName + "' took " + totalSeconds + 
+                            "s.  Parse object not found, going create a new one...");
+
+                // Parse Object not found.  We haven't posted a score for this leaderboard yet.
+                // Create the parse object
+                Loom.QueueOnMainThread(() => 
+                { m_LookupParamsDict = null;
+                  m_ParseObject = new ParseObject("leaderboards");
+                  ParseSetMyScoreStep1(paramsDict_);
+                });
+              }
+              else
+              { Loom.QueueOnMainThread(() => 
+                { Helpers.Log(TAG + ": ParseSetMyScoreStep0 - for leaderboard: '" + 
+                          m_LeaderboardName + "' took " + totalSeconds + 
+                          "s.  Failed with error.Message: '" + ((e != null) ? e.Message : null) + 
+                          "', and error.Code: " + ((e != null) ? e.Code.ToString() : null));
+                  m_LookupParamsDict = null;
+            
+                  // The same params dictionary goes to the retry, so a retry re-runs step 0
+                  // with the same score and forced flag.
+                  NetErrorSystem.instance.AddError(ParseRetrySetMyScoreStep0, paramsDict_, null);
+                });
               }
             }
             else
@@ -173,7 +195,8 @@ namespace Lanviria
               // of querying again.
               m_ParseObject = t.Result;
               Loom.QueueOnMainThread(() => 
-              { object o;
+              { m_LookupParamsDict = null;
+                object o;
                 // prev_score is only added when the row has a score; without it step 1 saves
                 // unconditionally.
                 if (m_ParseObject.TryGetValue<object>("score", out o)) 
@@ -185,7 +208,8 @@ namespace Lanviria
           });
         }
         catch (System.InvalidOperationException e)
-        { Loom.QueueOnMainThread(() => 
+        { m_LookupParamsDict = null;
+          Loom.QueueOnMainThread(() => 
           { Helpers.Log(TAG + ": ParseSetMyScoreStep0 - for leaderboard: '" + 
                         m_LeaderboardName + "' Failed with e.Message: " + 
                         e.Message);
@@ -247,9 +271,11 @@ namespace Lanviria
 
           if(t.IsFaulted || t.IsCanceled)
           { ParseException error = null;
-            using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
-            { if(enumerator.MoveNext()) 
-              { error = (ParseException)enumerator.Current;}
+            if(null != t.Exception)
+            { using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
+              { if(enumerator.MoveNext()) 
+                { error = enumerator.Current as ParseException;}
+              }
             }
             
             Loom.QueueOnMainThread(() => 
@@ -336,16 +362,18 @@ namespace Lanviria
             // A failure is only logged: no retry, no refreshed event, and isReady and the entry
             // slots keep their old values.
             if(t.IsFaulted || t.IsCanceled)
-            { using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
-              { if(enumerator.MoveNext()) 
-                { ParseException e = (ParseException)enumerator.Current;
-
-                  Helpers.Log(TAG + ": ParseRequestLeaderboardCenteredOnMe - took " + totalSeconds +
-                              "s for leaderbaord: " + m_LeaderboardName + 
-                              ".  Failed with error.Message: '" + e.Message + 
-                              "', and error.Code: " + e.Code);
+            { ParseException e = null;
+              if(null != t.Exception)
+              { using(IEnumerator<System.Exception> enumerator = t.Exception.InnerExceptions.GetEnumerator())
+                { if(enumerator.MoveNext()) 
+                  { e = enumerator.Current as ParseException; }
                 }
               }
+
+              Helpers.Log(TAG + ": ParseRequestLeaderboardCenteredOnMe - took " + totalSeconds +
+                          "s for leaderbaord: " + m_LeaderboardName + 
+                          ".  Failed with error.Message: '" + ((e != null) ? e.Message : null) + 
+                          "', and error.Code: " + ((e != null) ? e.Code.ToString() : null));
             }
             else
             { Helpers.Log(TAG + ": ParseRequestLeaderboardCenteredOnMe - took " + totalSeconds + 
