@@ -156,12 +156,26 @@ public class SocialTests : World
         Assert.Equal(new[] { "friendCase:300" }, Board(main, "Bonus001"));
         Assert.Equal(new[] { "friendBlak:2", "friendCase:1" }, Board(main, "Journey"));
 
+        // A node the server sends as null gives an empty board; the rest still load.
+        main.user.communityBaasShim.DistributeResponseData(Row("leaderboards_l_and_g", Row("Level001", Row("friendBlak", 1200L), "Level003", null), "leaderboards_b", Row("Bonus002", Row("friendCase", 400L))));
+        Assert.Equal(new[] { "friendCase:400" }, Board(main, "Bonus002"));
+        Assert.Equal(new[] { "friendBlak:1" }, Board(main, "Journey"));
+        CommunityLeaderboard level003;
+        List<CommunityLeaderboard.RankEntryPair> top;
+        Assert.True(main.user.communityLeaderboardSystem.TryGetLeaderboard("Level003", out level003));
+        Assert.False(level003.TryGetTopAndAdjecentEntries(main.user, out top));
+
         DateTime loadedAt = main.user.communityBaasShim.lastRefreshDateTime;
         main.gameObject.SendMessage("OnApplicationPause", false);
         Frames(5);
         Assert.Equal(loadedAt, main.user.communityBaasShim.lastRefreshDateTime);
         SetField(main.user.communityBaasShim, "m_LastRefreshDateTime", loadedAt.AddMinutes(-6));
+        // Offline, the fetch fails with the net error; its retry, with the network back, loads.
+        ParseServerStandIn.offline = true;
         main.gameObject.SendMessage("OnApplicationPause", false);
+        Assert.True(RunUntil(() => GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage") != null));
+        ParseServerStandIn.offline = false;
+        ((GenericGuiErrorMessage)GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage")).OnRetryButtonClick(null);
         Assert.True(RunUntil(() => main.user.communityBaasShim.lastRefreshDateTime > loadedAt && !main.user.communityBaasShim.isBusyFetchingCommunity));
     }
 
@@ -273,7 +287,12 @@ public class SocialTests : World
     {
         Main main = LoadFirstScene();
         main.user.LogInWithFacebook();
-        Assert.True(RunUntil(() => main.user.isFullyLoggedIn && main.user.communityLeaderboardSystem.isReady));
+        Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
+        // Two wins on the level before the friends' boards have come.
+        Assert.False(main.user.communityLeaderboardSystem.isReady);
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 700);
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 600);
+        Assert.True(RunUntil(() => main.user.communityLeaderboardSystem.isReady));
         UniversalGuiFriendBar bar = Place<UniversalGuiFriendBar>();
         Frames(1);
         ClickLevelNode("Level001");
@@ -286,6 +305,12 @@ public class SocialTests : World
         var rows = (List<UniversalGuiFriendBarEntry>)GetField(bar, "m_Entries");
         Assert.Equal(main.user.baasId, rows[0].baasId);
         Assert.Equal("1,500", ((UILabel)GetField(rows[0], "m_ScoreLabel")).text);
+
+        // A score for a named board goes to that board, whichever node is loaded.
+        main.loadedJourneyNodeName = "Level002";
+        main.user.communityLeaderboardSystem.SetMyLeaderboardScore("Level001", 1600);
+        Assert.Equal(new[] { main.user.baasId + ":1600", "friendBlak:1200", "friendCase:900" }, Board(main, "Level001"));
+        Assert.Equal(new[] { "friendBlak:800" }, Board(main, "Level002"));
     }
 
     static List<string> SavedScores(string baasId)
@@ -301,11 +326,13 @@ public class SocialTests : World
         main.user.LogInWithFacebook();
         Assert.True(RunUntil(() => main.user.isFullyLoggedIn));
         string me = main.user.baasId;
+        // A second, better score before the lookup of the first has come back: one row, the better score.
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1000);
+        LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1100);
         // The save is done once the board's row has come back with its id.
         Leaderboard level001 = ((Dictionary<string, Leaderboard>)GetField(LeaderboardSystem.instance, "m_Leaderboards"))["Level001"];
         Assert.True(RunUntil(() => GetField(level001, "m_ParseObject") != null && ((ParseObject)GetField(level001, "m_ParseObject")).ObjectId != null));
-        Assert.Equal(new[] { "1000" }, SavedScores(me));
+        Assert.Equal(new[] { "1100" }, SavedScores(me));
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 800);
         LeaderboardSystem.instance.SetMyLeaderboardScore("Level001", 1300);
         Assert.True(RunUntil(() => SavedScores(me)[0] == "1300"));

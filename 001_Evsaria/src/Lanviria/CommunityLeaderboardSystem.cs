@@ -180,7 +180,7 @@ namespace Lanviria
 				entries		= entry.Value.leaderboardEntries;
 
 				// run throuhd the entries on this node to check for existing or higher numbers in dictionary
-				for( int index = 0 ; index < entries.Count ; index++ ) {
+				for( int index = 0 ; entries != null && index < entries.Count ; index++ ) {
 
 					if(	highestLevelByUser.TryGetValue( entries[ index ].baasId, out myExistingNodeIndex ) ) {
 							
@@ -257,16 +257,16 @@ namespace Lanviria
 			}
 
 			CommunityLeaderboard lb;
-			// Looks up the currently loaded node's board rather than leaderboardName_; a new board
-			// is only created when that lookup fails.
-			if( !TryGetLeaderboard( Main.instance.loadedJourneyNodeName, out lb) ) {
+			// A new board is only created when the lookup fails.
+			if( !TryGetLeaderboard( leaderboardName_, out lb) ) {
 				if (leaderboardName_.StartsWith("Level") || leaderboardName_.StartsWith("Gate")) {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
-					// Add throws if a board with this name already exists in the map.
-					m_CommunityLeaderboardsLevelAndGate.Add( leaderboardName_, lb );
+					// Before the data is ready the lookup fails though a board of this name may be in the
+					// map; it is replaced, as the data replaces it when it loads.
+					m_CommunityLeaderboardsLevelAndGate[ leaderboardName_ ] = lb;
 				} else if (leaderboardName_.StartsWith("Bonus")) {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
-					m_CommunityLeaderboardsBonus.Add( leaderboardName_, lb );
+					m_CommunityLeaderboardsBonus[ leaderboardName_ ] = lb;
 				} else if (leaderboardName_ == "Journey") {
 					lb = CommunityLeaderboard.Create( leaderboardName_, this );
 					m_CommunityLeaderboardJourney = lb;
