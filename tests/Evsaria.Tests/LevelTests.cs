@@ -310,6 +310,15 @@ public class LevelTests : LevelWorld
             Assert.Equal(new[] { "+Teleport", "-Teleport", "+Fire", "+Vacuum", "-Fire", "-Vacuum", "+Teleport", "-Teleport", "+Emp", "-Emp" }, runs);
             Assert.Equal(1, game.numBallModifierFireUsed);
             Assert.Equal(2, game.numBallModifierTeleportUsed);
+
+            // A KO cuts in ahead of a running fire that finishes first: the fire's entry goes, the KO runs on.
+            Assert.True(ball.AttemptUsePowerup(BallModifier.Style.Fire));
+            Frames(90);
+            emp.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ball.collider2D, new ContactPoint2D(ball.transform.position, new Vector2(0f, 1f))));
+            Assert.True(RunUntil(() => runs.Count >= 13));
+            Assert.True(ball.GetIsKo());
+            Assert.True(RunUntil(() => runs.Count == 14));
+            Assert.Equal(new[] { "+Fire", "+Emp", "-Fire", "-Emp" }, runs.GetRange(10, 4));
         }
         finally
         {

@@ -217,14 +217,16 @@ namespace Evsaria
         {
             // FinishedEvent is static, so events from modifiers on other balls are filtered out
             // here.
+            int index = m_ModifierActiveQueue.IndexOf(args_.ballModifier);
             if (this == args_.ball &&
-                m_ModifierActiveQueue.Count > 0)
+                index >= 0)
             {
                 // Remove the finished powerup
-                m_ModifierActiveQueue.RemoveAt(0);
+                m_ModifierActiveQueue.RemoveAt(index);
                 
-                // Activate now leading powerup in the queue
-                if (m_ModifierActiveQueue.Count > 0)
+                // Activate now leading powerup in the queue, if the finished one was leading
+                if (index == 0 &&
+                    m_ModifierActiveQueue.Count > 0)
                 {
                     m_ModifierActiveQueue[0].Trigger();
                 }
@@ -268,7 +270,7 @@ namespace Evsaria
                         // Teleport powerup will happen immediately, even if the ball's current powerup is still going
                         m_ModifierActiveQueue.Insert(0, modifier);
                         // A teleport jumps ahead of the running power-up but does not stop it;
-                        // that power-up's finish then removes the teleport at index 0.
+                        // each power-up's finish removes its own entry.
                         return modifier.Trigger();
                     }
                 }
