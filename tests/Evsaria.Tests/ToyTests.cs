@@ -122,6 +122,14 @@ public class ToyTests : LevelWorld
         kill.gameObject.SendMessage("OnCollisionEnter2D", hit);
         Assert.True(ball.isDying);
         Assert.Same(kill, ball.capturerToy);
+
+        // A game reset shows the first sprite again on a bumper still benign after a hit.
+        BandBumperStrikeOutKill cracked = PlaceStrikeOut<BandBumperStrikeOutKill>();
+        cracked.gameObject.SendMessage("OnCollisionEnter2D", hit);
+        tk2dSprite cover = (tk2dSprite)GetField(cracked, "m_BenignCoverSprite");
+        Assert.Equal("crack1", GetField(cover, "mSpriteName"));
+        typeof(Game).GetMethod("GameReset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(game, null);
+        Assert.Equal("crack0", GetField(cover, "mSpriteName"));
     }
 
     [Fact]

@@ -64,10 +64,11 @@ namespace Evsaria
 
 		protected override void GameReset()
 		{
-			// Reset clears hits before ChangeState; if the state is already Benign, ChangeState
-			// does nothing and sprite 0 is not reapplied.
+			// Reset clears hits and the state before ChangeState, so sprite 0 is reapplied even when
+			// the state was already Benign.
 			m_HitCount = 0;
 			m_EmpSpriteAnimator.Stop();
+			m_State = State.None;
 			ChangeState( State.Benign );
 		}
 		

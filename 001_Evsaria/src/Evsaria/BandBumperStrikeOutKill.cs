@@ -59,6 +59,8 @@ namespace Evsaria
 		protected override void GameReset()
 		{
 			m_HitCount = 0;
+			// From no state, so ChangeState sets the Benign visuals up again even when already Benign.
+			m_State = State.None;
 			ChangeState( State.Benign );
 		}
 		
