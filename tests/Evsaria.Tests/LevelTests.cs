@@ -82,6 +82,36 @@ public class LevelTests : LevelWorld
     }
 
     [Fact]
+    public void TriggerableSlingshotStaysOffAboveItsLaunchedBall()
+    {
+        StartLevel();
+        SlingshotTriggerable sling = Place<SlingshotTriggerable>();
+        sling.transform.position = new Vector3(0f, -1f, 0f);
+        Frames(1);
+        BoxCollider2D center = ((SlingshotStage[])GetField(sling, "m_Stages"))[0].chainColliders[1];
+        Assert.True(center.enabled);
+        foreach (Collider2D link in center.GetComponentsInChildren<Collider2D>())
+        {
+            Contact(ball.collider2D, link);
+        }
+        Vector3 start = ball.transform.position;
+        Touch(start, TouchPhase.Began);
+        Touch(start + new Vector3(0f, -6f, 0f), TouchPhase.Ended);
+        Input.SetTouches();
+        Assert.False(ball.isCaptured);
+
+        // The launched ball flies up past it: it stays off until the ball has dropped below it again.
+        ball.transform.position = new Vector3(0f, 5f, 0f);
+        Frames(30);
+        Assert.False(center.enabled);
+        ball.transform.position = new Vector3(0f, -3f, 0f);
+        Frames(1);
+        ball.transform.position = new Vector3(0f, 5f, 0f);
+        Frames(1);
+        Assert.True(center.enabled);
+    }
+
+    [Fact]
     public void ThrusterNudgesBallAndRecharges()
     {
         StartLevel(beforeLevel: SkipTimedFtues);

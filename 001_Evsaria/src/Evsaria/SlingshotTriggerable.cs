@@ -110,8 +110,8 @@ namespace Evsaria {
 		protected override void LaunchBall(Vector2 velocity2D_) {
 			base.LaunchBall(velocity2D_);
 
-			// Entering Deployed restarts the countdown at the full duration for the next capture.
-			ChangeState(State.Deployed);
+			// The launched ball is above: stay off until it has dropped below again.
+			ChangeState(State.OffAbove);
 		}
 
 		protected override void GameReset() {
