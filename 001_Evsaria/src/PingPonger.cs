@@ -69,7 +69,10 @@ public class PingPonger : MonoBehaviour
         Vector3 newPos = m_StartPos + cvScaled;
 
         // Keep physics from fighting the scripted movement
-        rigidbody2D.isKinematic = true;
+        if (rigidbody2D != null)
+        {
+            rigidbody2D.isKinematic = true;
+        }
 
         // And set our phantom pin object to move like the flypaper
         transform.position = newPos;

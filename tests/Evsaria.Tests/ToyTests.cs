@@ -347,6 +347,7 @@ public class ToyTests : LevelWorld
         SetField(flipFlop, "m_IsFlipFlop", true);
         PingPonger ponger = Place<PingPonger>();
         ponger.gameObject.AddComponent<Rigidbody2D>();
+        PingPonger bare = Place<PingPonger>();
         Frames(1, STEP);
         SliderJoint2D joint = slider.GetComponent<SliderJoint2D>();
         Assert.True(joint.useMotor);
@@ -362,6 +363,7 @@ public class ToyTests : LevelWorld
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().motor.motorSpeed < 0f);
         Assert.Equal(20f - (Mathf.Cos(Mathf.PI * 0.5f + 0.5f * 51 * STEP) + 1f) * 20f, ponger.transform.position.x, 3);
         Assert.True(ponger.rigidbody2D.isKinematic);
+        Assert.Equal(ponger.transform.position, bare.transform.position);
     }
 
     [Fact]
