@@ -389,6 +389,12 @@ public class ToyTests : LevelWorld
         Projectile second = Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>());
         Assert.Equal(spawner.transform.position, second.transform.position);
         Assert.False(second.rigidbody2D.isKinematic);
+
+        // Another spawner in the level leaves that spawner's projectiles to it.
+        SetField(Place<ProjectileSpawner>(), "m_PrefabEmp", prefab);
+        second.transform.position = new Vector3(2f, -11f, 0f);
+        Frames(2);
+        Assert.Equal(spawner.transform.position, Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>()).transform.position);
     }
 
     [Fact]

@@ -26,7 +26,7 @@ namespace Evsaria {
 
 		//--------------------------------------------------------------------------------
 
-		public static event ProjectileHandler<Lanviria.EventArgsInt> DiedEvent;
+		public static event ProjectileHandler<Lanviria.EventArgsGobInt> DiedEvent;
 		
 		//--------------------------------------------------------------------------------
 		protected void SafeSendEvent<T>(ProjectileHandler<T> event_, T args_) { 
@@ -88,7 +88,7 @@ namespace Evsaria {
 		private void SelfDestruct() {
 			// The event is sent before the object goes back to the pool; listeners may spawn a new
 			// projectile from inside this call.
-			SafeSendEvent(DiedEvent, new Lanviria.EventArgsInt((int)m_Style));
+			SafeSendEvent(DiedEvent, new Lanviria.EventArgsGobInt(gameObject, (int)m_Style));
 			ObjectPoolController.Destroy(gameObject);
 		}
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 
 namespace Evsaria {
@@ -20,6 +21,7 @@ namespace Evsaria {
 		//--------------------------------------------------------------------------------
 		// counters & timers
 		private int m_NumSpawned;
+		private List<GameObject> m_SpawnedGobs = new List<GameObject>();
 
 		//--------------------------------------------------------------------------------
 		// functions
@@ -49,12 +51,15 @@ namespace Evsaria {
 			// Projectiles return themselves to the pool on the same reset, so the count starts
 			// over at zero.
 			m_NumSpawned = 0;
+			m_SpawnedGobs.Clear();
 		}
 
 
 		//--------------------------------------------------------------------------------
-		private void HandleProjectileDiedEvent(Lanviria.EventArgsInt args_) {
-			// Frees one slot, then refills it at once with the style the dead projectile reported.
+		private void HandleProjectileDiedEvent(Lanviria.EventArgsGobInt args_) {
+			// Only a projectile of this spawner frees one of its slots, then refills it at once with
+			// the style the dead projectile reported.
+			if (!m_SpawnedGobs.Remove(args_.gob)) { return; }
 			m_NumSpawned--;
 			Spawn((Projectile.Style)args_.i);
 		}
@@ -76,6 +81,7 @@ namespace Evsaria {
 				Projectile projectile = Projectile.Create(spawnedGob, transform.position);
 				// Released straight away, so it starts falling on the frame it spawns.
 				projectile.Trigger();
+				m_SpawnedGobs.Add(projectile.gameObject);
 				m_NumSpawned++;
 				return true;
 			}
