@@ -348,6 +348,9 @@ public class ToyTests : LevelWorld
         PingPonger ponger = Place<PingPonger>();
         ponger.gameObject.AddComponent<Rigidbody2D>();
         PingPonger bare = Place<PingPonger>();
+        // A scene's component may start disabled and be enabled later.
+        PingPong2D lateSlider = PlaceWith<PingPong2D>(p => { SetField(p, "m_Style", PingPong2D.Style.SliderJoint); p.enabled = false; });
+        Spin2D lateSpin = PlaceWith<Spin2D>(p => p.enabled = false);
         Frames(1, STEP);
         SliderJoint2D joint = slider.GetComponent<SliderJoint2D>();
         Assert.True(joint.useMotor);
@@ -355,6 +358,8 @@ public class ToyTests : LevelWorld
         Assert.Equal(100f, spin.GetComponent<HingeJoint2D>().motor.motorSpeed);
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().motor.motorSpeed > 0f);
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().useLimits);
+        lateSlider.enabled = true;
+        lateSpin.enabled = true;
 
         Frames(50, STEP);
         Assert.True(joint.motor.motorSpeed > 0f);
@@ -364,6 +369,8 @@ public class ToyTests : LevelWorld
         Assert.Equal(20f - (Mathf.Cos(Mathf.PI * 0.5f + 0.5f * 51 * STEP) + 1f) * 20f, ponger.transform.position.x, 3);
         Assert.True(ponger.rigidbody2D.isKinematic);
         Assert.Equal(ponger.transform.position, bare.transform.position);
+        Assert.True(lateSlider.GetComponent<SliderJoint2D>().motor.motorSpeed > 0f);
+        Assert.Equal(100f, lateSpin.GetComponent<HingeJoint2D>().motor.motorSpeed);
     }
 
     [Fact]

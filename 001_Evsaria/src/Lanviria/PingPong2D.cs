@@ -41,10 +41,13 @@ namespace Lanviria
 
 		private Vector3 m_StartingPos;
 
+		private bool m_IsSetUp;
+
         private void Awake()
         {
 			if( enabled)
 			{
+				m_IsSetUp = true;
 				m_TwoPi = Mathf.PI * 2.0f;
 
 				m_HalfSpan = 0.5f * m_Span;
@@ -111,6 +114,15 @@ namespace Lanviria
 		    }
 
         }
+
+		private void Start()
+		{
+			// Awake skips the setup while the component is disabled; enabled later, it sets up here.
+			if ( !m_IsSetUp )
+			{
+				Awake();
+			}
+		}
 	
 		protected void FixedUpdate()
 		{

@@ -75,6 +75,11 @@ namespace Lanviria
 
     private void Start()
     {
+      // Awake skips the setup while the component is disabled; enabled later, it sets up here.
+      if (!m_Joint) {
+        Awake();
+      }
+
       // determine our body to connect to
       Rigidbody2D rigidbody = Helpers.GetAncestorRigidbody2D(transform);
       if (rigidbody) {
