@@ -70,6 +70,7 @@ namespace Evsaria
 					}
 					else {
 						m_IsValidTouch = false;
+						m_FlipperPaddle.isFlipping = false;
 					}
 				}
 				else if( InputController.instance.isTouchDown ) {
@@ -77,8 +78,8 @@ namespace Evsaria
 					Game.instance.PlayFlipperSound();
 				}
 				
-				// A valid touch holds the paddle flipping until all touches end or flippers are
-				// disabled.
+				// A valid touch holds the paddle flipping until all touches end, flippers are
+				// disabled or, in touch-toy-only mode, the touch leaves the zone.
 				if( m_IsValidTouch ) {
 					m_FlipperPaddle.isFlipping = true;
 				}
