@@ -201,8 +201,10 @@ namespace Evsaria
                 m_BucketFxSpecs[i].isOpen = false;
             }
 
-            // Cancels any pending DelayRestartMusic so music is not rewound after the reset.
+            // Cancels any pending DelayRestartMusic so music is not rewound after the reset, and
+            // unpauses the music it would have restarted.
             StopAllCoroutines();
+            AudioController.UnpauseMusic(0.0f);
         }
 
         //==========================================================================================
