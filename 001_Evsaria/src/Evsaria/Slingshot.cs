@@ -387,8 +387,8 @@ namespace Evsaria {
 		protected override void GameReset() {
 			base.GameReset();
 
-			m_Ball = null;
 			ClearBallInRangeRefCount();
+			m_Ball = null;
 			SetIsPlayerControlled(false);
 			SetToStage(0);
 		}
