@@ -247,7 +247,13 @@ namespace Evsaria
 		protected override void GameReset()
 		{
 			base.GameReset();
-			// Reset drops the ball without restoring its physics state or sending ExitEvent.
+			// Reset drops the ball without restoring its physics state or sending ExitEvent, but
+			// stops the rotate loop that its capture started.
+			if ( m_SfxRotatePoolableReference != null && m_SfxRotatePoolableReference.Get() != null )
+			{
+				m_SfxRotatePoolableReference.Get().Stop();
+				m_SfxRotatePoolableReference = null;
+			}
 			m_Ball = null;
 			m_TrajectoryLine.isShowing = false;
 		}
