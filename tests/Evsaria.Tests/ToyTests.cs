@@ -208,11 +208,12 @@ public class ToyTests : LevelWorld
     public void SpinFlingerCapturesOnItsCoreAndFlingsOnATouch()
     {
         StartLevel();
-        SpinFlinger flinger = Place<SpinFlinger>();
+        SpinFlinger flinger = PlaceWith<SpinFlinger>(f => SetField(f, "m_SpinSpeed", -50f));
         flinger.transform.position = new Vector3(4f, 0f, 0f);
         GameObject zone = (GameObject)GetField(flinger, "m_TouchZoneGob");
         zone.AddComponent<BoxCollider2D>().size = new Vector2(3f, 3f);
         Frames(1);
+        Assert.Equal(-50f, flinger.GetComponentInChildren<Spin2D>().GetComponent<HingeJoint2D>().motor.motorSpeed);
         ball.transform.position = new Vector3(4f, -3f, 0f);
         flinger.GetComponentInChildren<SpinFlingerCore>().gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ball.collider2D));
         Frames(1, STEP);

@@ -133,6 +133,8 @@ namespace Lanviria
 
     public void SetSpeed(float speed_)
     {
+      // Kept as the speed Start applies, so a speed set before Start holds.
+      m_Speed = speed_;
       var motor_ = m_Joint.motor;
       motor_.maxMotorTorque = float.PositiveInfinity;
       motor_.motorSpeed = speed_;
