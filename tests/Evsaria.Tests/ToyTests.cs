@@ -122,6 +122,14 @@ public class ToyTests : LevelWorld
         kill.gameObject.SendMessage("OnCollisionEnter2D", hit);
         Assert.True(ball.isDying);
         Assert.Same(kill, ball.capturerToy);
+
+        // A game reset shows the first sprite again on a bumper still benign after a hit.
+        BandBumperStrikeOutKill cracked = PlaceStrikeOut<BandBumperStrikeOutKill>();
+        cracked.gameObject.SendMessage("OnCollisionEnter2D", hit);
+        tk2dSprite cover = (tk2dSprite)GetField(cracked, "m_BenignCoverSprite");
+        Assert.Equal("crack1", GetField(cover, "mSpriteName"));
+        typeof(Game).GetMethod("GameReset", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(game, null);
+        Assert.Equal("crack0", GetField(cover, "mSpriteName"));
     }
 
     [Fact]
@@ -200,11 +208,12 @@ public class ToyTests : LevelWorld
     public void SpinFlingerCapturesOnItsCoreAndFlingsOnATouch()
     {
         StartLevel();
-        SpinFlinger flinger = Place<SpinFlinger>();
+        SpinFlinger flinger = PlaceWith<SpinFlinger>(f => SetField(f, "m_SpinSpeed", -50f));
         flinger.transform.position = new Vector3(4f, 0f, 0f);
         GameObject zone = (GameObject)GetField(flinger, "m_TouchZoneGob");
         zone.AddComponent<BoxCollider2D>().size = new Vector2(3f, 3f);
         Frames(1);
+        Assert.Equal(-50f, flinger.GetComponentInChildren<Spin2D>().GetComponent<HingeJoint2D>().motor.motorSpeed);
         ball.transform.position = new Vector3(4f, -3f, 0f);
         flinger.GetComponentInChildren<SpinFlingerCore>().gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ball.collider2D));
         Frames(1, STEP);
@@ -339,6 +348,10 @@ public class ToyTests : LevelWorld
         SetField(flipFlop, "m_IsFlipFlop", true);
         PingPonger ponger = Place<PingPonger>();
         ponger.gameObject.AddComponent<Rigidbody2D>();
+        PingPonger bare = Place<PingPonger>();
+        // A scene's component may start disabled and be enabled later.
+        PingPong2D lateSlider = PlaceWith<PingPong2D>(p => { SetField(p, "m_Style", PingPong2D.Style.SliderJoint); p.enabled = false; });
+        Spin2D lateSpin = PlaceWith<Spin2D>(p => p.enabled = false);
         Frames(1, STEP);
         SliderJoint2D joint = slider.GetComponent<SliderJoint2D>();
         Assert.True(joint.useMotor);
@@ -346,6 +359,8 @@ public class ToyTests : LevelWorld
         Assert.Equal(100f, spin.GetComponent<HingeJoint2D>().motor.motorSpeed);
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().motor.motorSpeed > 0f);
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().useLimits);
+        lateSlider.enabled = true;
+        lateSpin.enabled = true;
 
         Frames(50, STEP);
         Assert.True(joint.motor.motorSpeed > 0f);
@@ -354,6 +369,9 @@ public class ToyTests : LevelWorld
         Assert.True(flipFlop.GetComponent<HingeJoint2D>().motor.motorSpeed < 0f);
         Assert.Equal(20f - (Mathf.Cos(Mathf.PI * 0.5f + 0.5f * 51 * STEP) + 1f) * 20f, ponger.transform.position.x, 3);
         Assert.True(ponger.rigidbody2D.isKinematic);
+        Assert.Equal(ponger.transform.position, bare.transform.position);
+        Assert.True(lateSlider.GetComponent<SliderJoint2D>().motor.motorSpeed > 0f);
+        Assert.Equal(100f, lateSpin.GetComponent<HingeJoint2D>().motor.motorSpeed);
     }
 
     [Fact]
@@ -379,6 +397,12 @@ public class ToyTests : LevelWorld
         Projectile second = Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>());
         Assert.Equal(spawner.transform.position, second.transform.position);
         Assert.False(second.rigidbody2D.isKinematic);
+
+        // Another spawner in the level leaves that spawner's projectiles to it.
+        SetField(Place<ProjectileSpawner>(), "m_PrefabEmp", prefab);
+        second.transform.position = new Vector3(2f, -11f, 0f);
+        Frames(2);
+        Assert.Equal(spawner.transform.position, Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>()).transform.position);
     }
 
     [Fact]

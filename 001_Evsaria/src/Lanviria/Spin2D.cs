@@ -75,6 +75,11 @@ namespace Lanviria
 
     private void Start()
     {
+      // Awake skips the setup while the component is disabled; enabled later, it sets up here.
+      if (!m_Joint) {
+        Awake();
+      }
+
       // determine our body to connect to
       Rigidbody2D rigidbody = Helpers.GetAncestorRigidbody2D(transform);
       if (rigidbody) {
@@ -128,6 +133,8 @@ namespace Lanviria
 
     public void SetSpeed(float speed_)
     {
+      // Kept as the speed Start applies, so a speed set before Start holds.
+      m_Speed = speed_;
       var motor_ = m_Joint.motor;
       motor_.maxMotorTorque = float.PositiveInfinity;
       motor_.motorSpeed = speed_;
