@@ -18,11 +18,8 @@ public class BootTests : World
             // The network is down at first: the net error's retry brings the constants once it is back.
             ParseServerStandIn.offline = true;
             UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Main"));
-            GenericGuiErrorMessage message = null;
-            Assert.True(RunUntil(() => (message = (GenericGuiErrorMessage)UnityEngine.Object.FindObjectOfType(typeof(GenericGuiErrorMessage))) != null));
+            RetryWhenTheNetworkIsBack();
             Assert.False(Platform.instance.isReady);
-            ParseServerStandIn.offline = false;
-            message.OnRetryButtonClick(null);
             Assert.True(RunUntil(() => Platform.instance.isReady && Application.loadedLevelName == "FrontEnd"));
             Main main = Main.instance;
 

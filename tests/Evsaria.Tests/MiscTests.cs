@@ -48,9 +48,12 @@ public class MiscTests : World
             // Two hours later: past comm_refresh_rate (5 min) and lvl_spec_refresh_rate (1 h).
             SetField(community, "m_LastRefreshDateTime", communityAt.AddHours(-2));
             SetField(config, "m_LastLevelSpecOverridesRefreshDateTime", specsAt.AddHours(-2));
+            // Offline, both fetches fail with the net error; its retry, with the network back, loads them.
+            Parse.ParseServerStandIn.offline = true;
             main.gameObject.SendMessage("OnApplicationFocus", false);
             main.gameObject.SendMessage("OnApplicationFocus", true);
             Assert.Equal(2, entered);
+            RetryWhenTheNetworkIsBack();
             Assert.True(RunUntil(() => community.lastRefreshDateTime > communityAt && config.lastLevelSpecOverridesRefreshDateTime > specsAt));
         }
         finally

@@ -114,10 +114,7 @@ public class SocialTests : World
             // The network is down: the net error's retry redeems them once it is back.
             ParseServerStandIn.offline = true;
             mail.OnRedeemButtonClick(null);
-            GenericGuiErrorMessage message = null;
-            Assert.True(RunUntil(() => (message = (GenericGuiErrorMessage)UnityEngine.Object.FindObjectOfType(typeof(GenericGuiErrorMessage))) != null));
-            ParseServerStandIn.offline = false;
-            message.OnRetryButtonClick(null);
+            RetryWhenTheNetworkIsBack();
             Assert.True(RunUntil(() => redeemed));
         }
         finally
@@ -173,9 +170,7 @@ public class SocialTests : World
         // Offline, the fetch fails with the net error; its retry, with the network back, loads.
         ParseServerStandIn.offline = true;
         main.gameObject.SendMessage("OnApplicationPause", false);
-        Assert.True(RunUntil(() => GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage") != null));
-        ParseServerStandIn.offline = false;
-        ((GenericGuiErrorMessage)GetField(NetErrorSystem.instance, "m_GenericGuiErrorMessage")).OnRetryButtonClick(null);
+        RetryWhenTheNetworkIsBack();
         Assert.True(RunUntil(() => main.user.communityBaasShim.lastRefreshDateTime > loadedAt && !main.user.communityBaasShim.isBusyFetchingCommunity));
     }
 

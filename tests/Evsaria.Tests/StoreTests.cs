@@ -219,15 +219,6 @@ public class StoreTests : World
         return main;
     }
 
-    /// <summary>Waits for the net error, brings the network back and presses the error's retry button.</summary>
-    static void RetryWhenTheNetworkIsBack()
-    {
-        GenericGuiErrorMessage message = null;
-        Assert.True(RunUntil(() => (message = (GenericGuiErrorMessage)UnityEngine.Object.FindObjectOfType(typeof(GenericGuiErrorMessage))) != null));
-        ParseServerStandIn.offline = false;
-        message.OnRetryButtonClick(null);
-    }
-
     static int Quantity(Main main, string itemId)
     {
         int quantity;

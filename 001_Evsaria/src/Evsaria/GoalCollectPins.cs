@@ -44,12 +44,15 @@ namespace Evsaria
 
 		void OnEnable()
 		{
+			// This OnEnable hides Goal's, so it subscribes to the reset itself.
+			Game.ResetEvent += HandleGameResetEvent;
 			Level.PinDistributionFinishedEvent += HandlePinDistributionFinishedEvent;
 			Pin.PinCollectEvent += HandlePinCollectEvent;
 		}
 
 		void OnDisable()
 		{
+			Game.ResetEvent -= HandleGameResetEvent;
 			Level.PinDistributionFinishedEvent -= HandlePinDistributionFinishedEvent;
 			Pin.PinCollectEvent -= HandlePinCollectEvent;
 		}

@@ -106,9 +106,9 @@ namespace Lanviria
         SaveToDisk();
       }
 
-      // Listeners are raised while isReady is still false. It becomes true only after they return.
-      SafeSendEvent(SettingsLoadedEvent, System.EventArgs.Empty);
+      // Ready before the listeners are raised, so they read the loaded values.
       m_IsReady = true;
+      SafeSendEvent(SettingsLoadedEvent, System.EventArgs.Empty);
       return retVal_;
     }
 
