@@ -14,12 +14,12 @@ namespace Evsaria
 				event_(args_);
 		}
 
-		void OnEnable()
+		protected virtual void OnEnable()
 		{
 			Game.ResetEvent += HandleGameResetEvent;
 		}
 
-		void OnDisable()
+		protected virtual void OnDisable()
 		{
 			Game.ResetEvent -= HandleGameResetEvent;
 		}

@@ -42,17 +42,16 @@ namespace Evsaria
 			GameReset();
 		}
 
-		void OnEnable()
+		protected override void OnEnable()
 		{
-			// This OnEnable hides Goal's, so it subscribes to the reset itself.
-			Game.ResetEvent += HandleGameResetEvent;
+			base.OnEnable();
 			Level.PinDistributionFinishedEvent += HandlePinDistributionFinishedEvent;
 			Pin.PinCollectEvent += HandlePinCollectEvent;
 		}
 
-		void OnDisable()
+		protected override void OnDisable()
 		{
-			Game.ResetEvent -= HandleGameResetEvent;
+			base.OnDisable();
 			Level.PinDistributionFinishedEvent -= HandlePinDistributionFinishedEvent;
 			Pin.PinCollectEvent -= HandlePinCollectEvent;
 		}
