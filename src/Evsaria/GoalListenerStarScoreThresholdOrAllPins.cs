@@ -46,7 +46,7 @@ namespace Evsaria
 			{ return; }
 
 			// Only a payload of exactly 100 counts. Other pin goal values are ignored.
-			if ( (args_.i == 100) && !m_Met )
+			if ( (args_.i == (int)GoalCollectPins.GoalPinStyle.All) && !m_Met )
 			{ Toggle(); }
 		}
 
