@@ -101,19 +101,19 @@ public class FtueTriggerThruster : FtueTrigger
 	protected override void OnEnable()
 	{
 		base.OnEnable();	//	for our base
-		Ball.ThrusterUsedEvent += HandleThrusterusedEvent;
+		Ball.ThrusterUsedEvent += HandleThrusterUsedEvent;
 	}
 	protected override void OnDisable()
 	{
 		base.OnDisable();	//	for our base
-		Ball.ThrusterUsedEvent -= HandleThrusterusedEvent;
+		Ball.ThrusterUsedEvent -= HandleThrusterUsedEvent;
 	}
 
 	/// <summary>
 	/// Disables the colliders once the game-wide thruster count reaches m_DisableSwipeCount. This
 	/// is independent of m_CurrNumUses.
 	/// </summary>
-	void HandleThrusterusedEvent ( EventArgsBall args_ )
+	void HandleThrusterUsedEvent ( EventArgsBall args_ )
 	{
 		//	if ftueard specified that we are disabled after a certain number of swips occur, then check if we've reached that number of swipes
 		if ( m_DisableIfSwipeCountReached && Game.instance.numThrustersUsed >= m_DisableSwipeCount ) {
