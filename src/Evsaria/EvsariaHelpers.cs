@@ -159,16 +159,16 @@ namespace Evsaria
 		public static string JourneyNodeNameFromJourneyNodeIndex(int journeyNodeIndex_)
 		{
 			string returnString = null;
-			int remainderGateOrLevelNum = journeyNodeIndex_ / (GlobalConfig.instance.numLevelsPerGate + 1);
+			int gatesUpToIndex = journeyNodeIndex_ / (GlobalConfig.instance.numLevelsPerGate + 1);
 			bool isGate = ((journeyNodeIndex_ % (GlobalConfig.instance.numLevelsPerGate + 1)) == 0);
 
 			if ( isGate )
-			{ returnString = string.Format("Gate{0:000}", remainderGateOrLevelNum); }
+			{ returnString = string.Format("Gate{0:000}", gatesUpToIndex); }
 			else
 			{
 				// Subtracts the gates passed. With 3 levels per gate, index 9 gives 9 - 9/4 = 7,
 				// so Level007.
-				int levelNum = journeyNodeIndex_ - remainderGateOrLevelNum;
+				int levelNum = journeyNodeIndex_ - gatesUpToIndex;
 				returnString = string.Format("Level{0:000}", levelNum);
 			}
 
@@ -177,11 +177,11 @@ namespace Evsaria
 
 		public static string ObjectiveDescriptionFromSceneName( string sceneName_ )
 		{
-			string returnString = sceneName_ + "_objective";
-			string returnText = Localization.Localize( returnString );
+			string objectiveKey = sceneName_ + "_objective";
+			string returnText = Localization.Localize( objectiveKey );
 			// When a key is missing, Localize gives back the key itself, and that is used here to
 			// fall back to the default text.
-			if( returnText == returnString )
+			if( returnText == objectiveKey )
 			{ returnText = Localization.Localize( "Default_objective" ); }
 			return returnText;
 		}
