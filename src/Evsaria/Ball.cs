@@ -281,11 +281,11 @@ namespace Evsaria
         
         private void HandleShootCannonEvent(EventArgsToy args_)
         {
-            BallModifier ball = GetModifierOfStyle(BallModifier.Style.Pod);
+            BallModifier ballModifier = GetModifierOfStyle(BallModifier.Style.Pod);
             // The pod cuts the queue and triggers at once, like a KO; Trigger assumes a Pod child
             // exists.
-            m_ModifierActiveQueue.Insert(0, ball);
-            ball.Trigger();
+            m_ModifierActiveQueue.Insert(0, ballModifier);
+            ballModifier.Trigger();
         }
 
         public static Ball Create(Vector3 pos_)
