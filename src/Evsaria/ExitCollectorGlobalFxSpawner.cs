@@ -22,9 +22,9 @@ public class ExitCollectorGlobalFxSpawner : MonoBehaviour {
 		// Skipped when the collector does not end the game, no LevelSkin exists, or the skin has
 		// no effect prefab.
 		if ( args_.collectorBucket.isGameEnder && LevelSkin.isInstanceValid && LevelSkin.instance.prefabDiscoBallFx != null ) {
-			GameObject tmp = Instantiate( LevelSkin.instance.prefabDiscoBallFx, transform.position, transform.rotation ) as GameObject;
-			if ( tmp != null ) {
-                Helpers.Reparent(tmp.transform, transform);
+			GameObject discoBallFx = Instantiate( LevelSkin.instance.prefabDiscoBallFx, transform.position, transform.rotation ) as GameObject;
+			if ( discoBallFx != null ) {
+                Helpers.Reparent(discoBallFx.transform, transform);
 			}
 		}
 	}
