@@ -166,9 +166,9 @@ namespace Evsaria
 
 		void Start()
 		{
-			camera.cullingMask &= ~(1 << (int)(LayerMask.NameToLayer("UI") & 31));
-			camera.cullingMask &= ~(1 << (int)(LayerMask.NameToLayer("UIPopupMessage") & 31));
-			camera.cullingMask &= ~(1 << (int)(LayerMask.NameToLayer("UIPopupLoading") & 31));
+			camera.cullingMask &= ~(1 << (LayerMask.NameToLayer("UI") & 31));
+			camera.cullingMask &= ~(1 << (LayerMask.NameToLayer("UIPopupMessage") & 31));
+			camera.cullingMask &= ~(1 << (LayerMask.NameToLayer("UIPopupLoading") & 31));
       
 			m_ZoomSizeMin = camera.orthographicSize;
 			m_ZoomSizeTarget = m_ZoomSizeMin;
@@ -386,9 +386,9 @@ namespace Evsaria
 		void SetIsDrawingBallLayer(bool isDrawing_)
 		{
 			if (isDrawing_) {
-				camera.cullingMask |= 1 << (int)(LayerMask.NameToLayer("Ball") & 31);
+				camera.cullingMask |= 1 << (LayerMask.NameToLayer("Ball") & 31);
 			} else {
-				camera.cullingMask &= ~(1 << (int)(LayerMask.NameToLayer("Ball") & 31));
+				camera.cullingMask &= ~(1 << (LayerMask.NameToLayer("Ball") & 31));
 			}
 
 			m_BallSpawnCamera.gameObject.SetActive(!isDrawing_);
