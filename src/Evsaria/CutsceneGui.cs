@@ -30,7 +30,7 @@ public class CutsceneGui : MonoBehaviour
 	//	PRIVATES
 	private DateTime m_StartedWatchingTime;
 	/// <summary>
-	/// Keyed by each cinematic's associatedLevelname, which is matched against
+	/// Keyed by each cinematic's associatedLevelName, which is matched against
 	/// loadedJourneyNodeName.
 	/// </summary>
 	private Dictionary<string, CutsceneGuiCinematic> m_Cinematics = new Dictionary<string, CutsceneGuiCinematic>();	//	one for each scene, not cinematics by name
@@ -72,8 +72,8 @@ public class CutsceneGui : MonoBehaviour
 		CutsceneGuiCinematic[] cgArr = GetComponentsInChildren<CutsceneGuiCinematic>();
 		for ( int i = 0; i < cgArr.Length; ++i ) {
 			// With duplicate keys only the first child found is kept; later ones are ignored.
-			if ( !m_Cinematics.ContainsKey( cgArr[i].associatedLevelname ) ) {
-				m_Cinematics.Add( cgArr[i].associatedLevelname, cgArr[i] );
+			if ( !m_Cinematics.ContainsKey( cgArr[i].associatedLevelName ) ) {
+				m_Cinematics.Add( cgArr[i].associatedLevelName, cgArr[i] );
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace Evsaria {
 		private static readonly string TAG = typeof( CutsceneGuiCinematic ).Name;
 
 		//	properties
-		public string associatedLevelname { get { return m_AssociatedLevelName; } }
+		public string associatedLevelName { get { return m_AssociatedLevelName; } }
 
 		//	SERIALIZABLES
 		[SerializeField] private string m_AssociatedLevelName = null;		//	i connect this to a certain level to show just before loading that level
