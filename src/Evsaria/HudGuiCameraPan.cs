@@ -51,13 +51,13 @@ public class HudGuiCameraPan : MonoBehaviour
 		Game.ResetEvent += HandleHideEvent;
 		Game.ShowingGameOverEvent += HandleHideEvent;
 		Slingshot.EnterSlingshotRangeEvent += HandleShowEvent;
-		Slingshot.ExitSlingshotRangeEvent += HandleCancelInteractionEventEvent;
+		Slingshot.ExitSlingshotRangeEvent += HandleCancelInteractionEvent;
 		SpinFlinger.EnterEvent += HandleShowEvent;
-		SpinFlinger.ExitEvent += HandleCancelInteractionEventEvent;
+		SpinFlinger.ExitEvent += HandleCancelInteractionEvent;
 		Flypaper.EnterEvent += HandleShowEvent;
-		Flypaper.ExitEvent += HandleCancelInteractionEventEvent;
+		Flypaper.ExitEvent += HandleCancelInteractionEvent;
 		Cannon.EnterEvent += HandleShowEvent;
-		Cannon.ExitEvent += HandleCancelInteractionEventEvent;
+		Cannon.ExitEvent += HandleCancelInteractionEvent;
 	}
 
 	private void OnDisable()
@@ -65,13 +65,13 @@ public class HudGuiCameraPan : MonoBehaviour
 		Game.ResetEvent -= HandleHideEvent;
 		Game.ShowingGameOverEvent -= HandleHideEvent;
 		Slingshot.EnterSlingshotRangeEvent -= HandleShowEvent;
-		Slingshot.ExitSlingshotRangeEvent -= HandleCancelInteractionEventEvent;
+		Slingshot.ExitSlingshotRangeEvent -= HandleCancelInteractionEvent;
 		SpinFlinger.EnterEvent -= HandleShowEvent;
-		SpinFlinger.ExitEvent -= HandleCancelInteractionEventEvent;
+		SpinFlinger.ExitEvent -= HandleCancelInteractionEvent;
 		Flypaper.EnterEvent -= HandleShowEvent;
-		Flypaper.ExitEvent -= HandleCancelInteractionEventEvent;
+		Flypaper.ExitEvent -= HandleCancelInteractionEvent;
 		Cannon.EnterEvent -= HandleShowEvent;
-		Cannon.ExitEvent -= HandleCancelInteractionEventEvent;
+		Cannon.ExitEvent -= HandleCancelInteractionEvent;
 	}
 
 	/// <summary>
@@ -101,7 +101,7 @@ public class HudGuiCameraPan : MonoBehaviour
 	/// Tells listeners panning finished even if no press was active, so a player leaving range
 	/// mid-drag is never left in a started pan.
 	/// </summary>
-	private void HandleCancelInteractionEventEvent(EventArgs args_)
+	private void HandleCancelInteractionEvent(EventArgs args_)
 	{
 		SafeSendEvent(PlayerPanFinishedEvent, EventArgs.Empty);
 		ChangeState(State.Hidden);
@@ -129,18 +129,18 @@ public class HudGuiCameraPan : MonoBehaviour
 			// The camera centre can range from panMin + size to panMin + span - size so the view
 			// stays inside the span. Example: min 0, span 20, size 5 gives centre 5..15, range 10;
 			// y = 10 maps to slider 0.5.
-			float orthographicSize = m_GameCamera.verticalPanMin + m_GameCamera.camera.orthographicSize;
-			float num = m_GameCamera.verticalPanSpan - m_GameCamera.camera.orthographicSize * 2f;
+			float minCentreY = m_GameCamera.verticalPanMin + m_GameCamera.camera.orthographicSize;
+			float panRange = m_GameCamera.verticalPanSpan - m_GameCamera.camera.orthographicSize * 2f;
 			// While idle the slider follows the camera; while pressed the camera follows the
 			// slider.
 			if (m_State == State.Showing)
 			{
-				m_Slider.value = (m_GameCamera.transform.position.y - orthographicSize) / num;
+				m_Slider.value = (m_GameCamera.transform.position.y - minCentreY) / panRange;
 				UpdateAlpha();
 			}
 			else if (m_State == State.ShowingInteraction)
 			{
-				m_GameCamera.transform.position = new Vector3(m_GameCamera.transform.position.x, num * m_Slider.value + orthographicSize, m_GameCamera.transform.position.z);
+				m_GameCamera.transform.position = new Vector3(m_GameCamera.transform.position.x, panRange * m_Slider.value + minCentreY, m_GameCamera.transform.position.z);
 				UpdateAlpha();
 			}
 		}
