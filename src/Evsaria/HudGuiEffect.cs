@@ -40,16 +40,16 @@ public class HudGuiEffect : MonoBehaviour
 	{
 		// A tracked world object wins over a fixed position; Trigger sets one and clears the
 		// other.
-		Vector3 vector;
+		Vector3 nguiPos;
 		if (m_TrackingWorldGob != null)
 		{
-			vector = Lanviria.Helpers.WorldToNguiScreenPoint(m_TrackingWorldGob.transform.position);
+			nguiPos = Lanviria.Helpers.WorldToNguiScreenPoint(m_TrackingWorldGob.transform.position);
 		}
 		else
 		{
-			vector = m_TrackingNguiPos;
+			nguiPos = m_TrackingNguiPos;
 		}
-		base.transform.position = vector;
+		base.transform.position = nguiPos;
 	}
 
 	public void Trigger(GameObject trackingWorldGob_)
@@ -93,8 +93,8 @@ public class HudGuiEffect : MonoBehaviour
 	{
 		// The self-destruct waits for the longest triggered presentation effect, returning the
 		// object to the pool afterwards.
-		float delay_ = Lanviria.PresentationEffect.TriggerAll(base.gameObject);
-		base.gameObject.AddComponent<Lanviria.DelayedPoolableObjectSelfDestruct>().Trigger(delay_);
+		float delay = Lanviria.PresentationEffect.TriggerAll(base.gameObject);
+		base.gameObject.AddComponent<Lanviria.DelayedPoolableObjectSelfDestruct>().Trigger(delay);
 	}
 }
 }
