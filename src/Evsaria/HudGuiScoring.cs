@@ -192,9 +192,9 @@ namespace Evsaria {
 		/// </summary>
 		private void HandleIncrementScoreEvent(EventArgsGobInt args_) {
 			SetScore(Game.instance.scoringSystem.score);
-			HudGuiEffectPoints pingPointsEffect = HudGuiEffectPoints.Create(m_PrefabHudGuiEffectPoints, transform);
-			if (pingPointsEffect != null) {
-				pingPointsEffect.Trigger(args_.gob, args_.i.ToString());
+			HudGuiEffectPoints pointsEffect = HudGuiEffectPoints.Create(m_PrefabHudGuiEffectPoints, transform);
+			if (pointsEffect != null) {
+				pointsEffect.Trigger(args_.gob, args_.i.ToString());
 			}
 			SetMultiplier(Game.instance.scoringSystem.multiplier);
 
