@@ -19,13 +19,13 @@ namespace Evsaria
 			// The number in the node name is a 1-based index into the bonus lists, so a name
 			// carrying 2 reads entry [1] of each. Anything out of range leaves the scene name null
 			// and the star requirement 0.
-			int num = -1;
-			if( Lanviria.Helpers.ExtractIntFromString( m_JourneyNodeName, ref num ) )
+			int bonusNumber = -1;
+			if( Lanviria.Helpers.ExtractIntFromString( m_JourneyNodeName, ref bonusNumber ) )
 			{
-				if( num > 0 && num <= GlobalConfig.instance.bonusOrderList.Count )
+				if( bonusNumber > 0 && bonusNumber <= GlobalConfig.instance.bonusOrderList.Count )
 				{
-					m_SceneName = GlobalConfig.instance.bonusOrderList[num - 1];
-					m_StarReq = GlobalConfig.instance.bonusStarReqList[num - 1];
+					m_SceneName = GlobalConfig.instance.bonusOrderList[bonusNumber - 1];
+					m_StarReq = GlobalConfig.instance.bonusStarReqList[bonusNumber - 1];
 				}
 			}
 		}
