@@ -64,7 +64,7 @@ namespace Evsaria
 
                 journeyGuiAvatar.m_BaasId = baasId_;
 
-                // RequestProfileByBassId calls a NotifyManager API so the profile may not come back immediately,
+                // RequestProfileByBaasId calls a NotifyManager API so the profile may not come back immediately,
                 // so do it pre-emptively in case you request the same profile more than once.
                 ProfileCache.instance.RequestProfileByBaasId(journeyGuiAvatar.m_BaasId);
 
