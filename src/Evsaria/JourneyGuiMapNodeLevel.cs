@@ -49,14 +49,14 @@ namespace Evsaria
 
         protected override void Init()
         {
-            int num = -1;
-            if (Lanviria.Helpers.ExtractIntFromString(m_JourneyNodeName, ref num))
+            int levelNumber = -1;
+            if (Lanviria.Helpers.ExtractIntFromString(m_JourneyNodeName, ref levelNumber))
             {
                 // The number in the node name is a 1-based index into the level order list;
                 // anything out of range leaves the scene name null.
-                if (num > 0 && num <= GlobalConfig.instance.levelOrderList.Count)
+                if (levelNumber > 0 && levelNumber <= GlobalConfig.instance.levelOrderList.Count)
                 {
-                    m_SceneName = GlobalConfig.instance.levelOrderList[num - 1];
+                    m_SceneName = GlobalConfig.instance.levelOrderList[levelNumber - 1];
                 }
             }
         }
