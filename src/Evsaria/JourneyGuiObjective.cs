@@ -113,10 +113,10 @@ namespace Evsaria
 					if (args_.avatar.currMapNode.style == JourneyGuiMapNode.Style.Level)
 					{
 						// The cast holds because the node's style was checked as Level just above.
-						JourneyGuiMapNodeLevel l = (JourneyGuiMapNodeLevel)args_.avatar.currMapNode;
-						m_JourneyNodeName = l.journeyNodeName;
-						m_SceneName = l.sceneName;
-						m_HasCutscene = l.hasCutscene;
+						JourneyGuiMapNodeLevel levelNode = (JourneyGuiMapNodeLevel)args_.avatar.currMapNode;
+						m_JourneyNodeName = levelNode.journeyNodeName;
+						m_SceneName = levelNode.sceneName;
+						m_HasCutscene = levelNode.hasCutscene;
 						ChangeState(State.Showing);
 					}
 				}
