@@ -421,7 +421,7 @@ public abstract class Pin : Toy
 	//-------------------------------------------------------------------------
 	public	void RefreshSpec()
 	{
-		GameObject f = null;
+		GameObject specGob = null;
 		
 		// Old spec is replaced, not reused, so a style change reloads its prefab.
 		if(m_PinSpec != null)
@@ -429,15 +429,15 @@ public abstract class Pin : Toy
 		
 		string specPrefabName = GetSpecPrefabName();
 		
-		f = Instantiate(Resources.Load("Prefabs/PinSpecs/" + specPrefabName), Vector3.zero, Quaternion.identity) as GameObject;
+		specGob = Instantiate(Resources.Load("Prefabs/PinSpecs/" + specPrefabName), Vector3.zero, Quaternion.identity) as GameObject;
 		
-		if (f != null)
+		if (specGob != null)
 		{
-			f.transform.parent = this.transform;
-			f.transform.localPosition = Vector3.zero;
-			f.transform.localRotation = Quaternion.identity;
-			f.transform.localScale = Vector3.one;
-			m_PinSpec = f.GetComponent<PinSpec>();
+			specGob.transform.parent = this.transform;
+			specGob.transform.localPosition = Vector3.zero;
+			specGob.transform.localRotation = Quaternion.identity;
+			specGob.transform.localScale = Vector3.one;
+			m_PinSpec = specGob.GetComponent<PinSpec>();
 			// Prefab may be stored inactive, so it is switched on here.
 			m_PinSpec.gameObject.SetActive(true);
 		}
