@@ -450,20 +450,19 @@ namespace Evsaria
 					m_HasExplainedMultiplierSuspended = Convert.ToBoolean(val);
 				}
 
-				object journeyDict_value;
-				if (dict_.TryGetValue("journey_l_and_g", out journeyDict_value))
+				object journeyLGValue;
+				if (dict_.TryGetValue("journey_l_and_g", out journeyLGValue))
 				{
-					Dictionary <string, object> journeyLGDict = journeyDict_value as Dictionary <string,object>;
+					Dictionary <string, object> journeyLGDict = journeyLGValue as Dictionary <string,object>;
 					m_JourneyLevelAndGateEntries.Clear();
 					// Throws if "journey_l_and_g" holds something other than a dictionary, since
 					// the 'as' cast then yields null.
 					foreach (KeyValuePair<string, object> entry in journeyLGDict)
 					{
-						object obj = null;
-						obj =  entry.Value;
-						if (obj != null)
+						object entryValue = entry.Value;
+						if (entryValue != null)
 						{
-							Dictionary<string, object> entryDict = obj as Dictionary<string, object>;
+							Dictionary<string, object> entryDict = entryValue as Dictionary<string, object>;
 							if (entryDict != null)
 							{
 								ProgressionJourneyEntry progressionEntry = ProgressionJourneyEntry.SmartCreate(entry.Key, entryDict);
@@ -486,20 +485,19 @@ namespace Evsaria
 				// whatever list was already in memory.
 				m_LastLevelOrGateEntry = FindLastLevelOrGateEntry();
 
-				object ublock_value;
-				if (dict_.TryGetValue("journey_b", out ublock_value))
+				object journeyBValue;
+				if (dict_.TryGetValue("journey_b", out journeyBValue))
 				{
-					Dictionary <string, object> ublockDict = ublock_value as Dictionary <string,object>;
+					Dictionary <string, object> journeyBDict = journeyBValue as Dictionary <string,object>;
 					m_JourneyBonusEntries.Clear();
 					// Bonus entries are not sorted, because only lookups by node index and name
 					// are done on this list.
-					foreach (KeyValuePair<string, object> entry in ublockDict)
+					foreach (KeyValuePair<string, object> entry in journeyBDict)
 					{
-						object obj = null;
-						obj =  entry.Value;
-						if (obj != null)
+						object entryValue = entry.Value;
+						if (entryValue != null)
 						{
-							Dictionary<string, object> entryDict = obj as Dictionary<string, object>;
+							Dictionary<string, object> entryDict = entryValue as Dictionary<string, object>;
 							if (entryDict != null)
 							{
 								ProgressionJourneyEntry progressionEntry = ProgressionJourneyEntry.SmartCreate(entry.Key, entryDict);
@@ -626,10 +624,10 @@ namespace Evsaria
 			if (entry_.GetType() == typeof(ProgressionJourneyEntryGate) || entry_.GetType() == typeof(ProgressionJourneyEntryLevel))
 			{
 				Dictionary<string, object> journeyLGDict = null;
-				object journeyLG_value;
-				if (m_ProgressionUnsavedDeltasDict.TryGetValue("journey_l_and_g", out journeyLG_value))
+				object journeyLGValue;
+				if (m_ProgressionUnsavedDeltasDict.TryGetValue("journey_l_and_g", out journeyLGValue))
 				{
-					journeyLGDict = journeyLG_value as Dictionary<string, object>;
+					journeyLGDict = journeyLGValue as Dictionary<string, object>;
 				}
 				else
 				{
@@ -644,10 +642,10 @@ namespace Evsaria
 			else
 			{
 				Dictionary<string, object> journeyBDict = null;
-				object journeyB_value;
-				if (m_ProgressionUnsavedDeltasDict.TryGetValue("journey_b", out journeyB_value))
+				object journeyBValue;
+				if (m_ProgressionUnsavedDeltasDict.TryGetValue("journey_b", out journeyBValue))
 				{
-					journeyBDict = journeyB_value as Dictionary<string, object>;
+					journeyBDict = journeyBValue as Dictionary<string, object>;
 				}
 				else
 				{
@@ -897,11 +895,11 @@ namespace Evsaria
 		/// </summary>
 		public ProgressionJourneyEntryBonus FindBonusEntryByNodeIndex(int nodeIndex_)
 		{
-			ProgressionJourneyEntry ublockEntry = m_JourneyBonusEntries.Find(x => x.nodeIndex == nodeIndex_ && x.style == ProgressionJourneyEntry.Style.Bonus);
+			ProgressionJourneyEntry bonusEntry = m_JourneyBonusEntries.Find(x => x.nodeIndex == nodeIndex_ && x.style == ProgressionJourneyEntry.Style.Bonus);
 
-			if (ublockEntry != null)
+			if (bonusEntry != null)
 			{
-				return (ProgressionJourneyEntryBonus)ublockEntry;
+				return (ProgressionJourneyEntryBonus)bonusEntry;
 			}
 
 			return null; // Nothing
@@ -925,11 +923,11 @@ namespace Evsaria
 		/// </summary>
 		public ProgressionJourneyEntry FindEntryByJourneyNodeIndex(int journeyNodeIndex_)
 		{
-			ProgressionJourneyEntry levelEntry = m_JourneyLevelAndGateEntries.Find(x => x.journeyNodeIndex == journeyNodeIndex_);
+			ProgressionJourneyEntry entry = m_JourneyLevelAndGateEntries.Find(x => x.journeyNodeIndex == journeyNodeIndex_);
 
-			if (levelEntry != null)
+			if (entry != null)
 			{
-				return levelEntry;
+				return entry;
 			}
 
 			return null; // not found
