@@ -70,15 +70,15 @@ namespace Evsaria {
 			// Caps live projectiles; with the default of 1, a second board show adds none.
 			if (m_NumSpawned >= m_DesiredNumToSpawn) { return false; }
 
-			GameObject spawnedGob = null;
+			GameObject prefab = null;
 
 			switch (style_) {
 				// Only Emp has a prefab; any other style spawns nothing and returns false.
-				case Projectile.Style.Emp: spawnedGob = m_PrefabEmp; break;
+				case Projectile.Style.Emp: prefab = m_PrefabEmp; break;
 			}
 
-			if (spawnedGob != null) {
-				Projectile projectile = Projectile.Create(spawnedGob, transform.position);
+			if (prefab != null) {
+				Projectile projectile = Projectile.Create(prefab, transform.position);
 				// Released straight away, so it starts falling on the frame it spawns.
 				projectile.Trigger();
 				m_SpawnedGobs.Add(projectile.gameObject);
