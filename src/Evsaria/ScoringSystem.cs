@@ -166,7 +166,7 @@ namespace Evsaria {
 
 
 		//--------------------------------------------------------------------------------
-		private void HandleBallDeathEvent(EventArgsBall agrs_) {
+		private void HandleBallDeathEvent(EventArgsBall args_) {
 			ResetMultiplier();
 		}
 		
