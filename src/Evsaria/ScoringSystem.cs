@@ -100,8 +100,7 @@ namespace Evsaria {
 		// parent game object
 		//--------------------------------------------------------------------------------
 		public static ScoringSystem Create(GameObject parentGob_) {
-			ScoringSystem scorekeeper = parentGob_.AddComponent<ScoringSystem>();
-			return scorekeeper;
+			return parentGob_.AddComponent<ScoringSystem>();
 		}
 
 
