@@ -158,7 +158,7 @@ namespace Evsaria {
 		//--------------------------------------------------------------------------------
 		private void HandleCollectPinsGoalMetEvent(EventArgsInt args_) {
 			// Only a goal value of 100 gives the all-pins bonus.
-			if (args_.i == 100) {
+			if (args_.i == (int)GoalCollectPins.GoalPinStyle.All) {
 				AllPinsCollectedBonus();
 			}
 		}
