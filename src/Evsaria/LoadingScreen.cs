@@ -72,10 +72,10 @@ namespace Evsaria
             m_TipAnchor.SetActive(true);
             // Random.Range with ints excludes the max, so the index is 0..Length-1. With no labels
             // the loop does nothing.
-            int defaultIndex = UnityEngine.Random.Range(0, m_TipLabels.Length);
+            int tipIndex = UnityEngine.Random.Range(0, m_TipLabels.Length);
             for (int i=0; i<m_TipLabels.Length; ++i)
             {
-                m_TipLabels[i].gameObject.SetActive((i == defaultIndex));
+                m_TipLabels[i].gameObject.SetActive((i == tipIndex));
             }
         }
 
