@@ -100,8 +100,7 @@ namespace Evsaria {
 		// parent game object
 		//--------------------------------------------------------------------------------
 		public static ScoringSystem Create(GameObject parentGob_) {
-			ScoringSystem scorekeeper = parentGob_.AddComponent<ScoringSystem>();
-			return scorekeeper;
+			return parentGob_.AddComponent<ScoringSystem>();
 		}
 
 
@@ -159,14 +158,14 @@ namespace Evsaria {
 		//--------------------------------------------------------------------------------
 		private void HandleCollectPinsGoalMetEvent(EventArgsInt args_) {
 			// Only a goal value of 100 gives the all-pins bonus.
-			if (args_.i == 100) {
+			if (args_.i == (int)GoalCollectPins.GoalPinStyle.All) {
 				AllPinsCollectedBonus();
 			}
 		}
 
 
 		//--------------------------------------------------------------------------------
-		private void HandleBallDeathEvent(EventArgsBall agrs_) {
+		private void HandleBallDeathEvent(EventArgsBall args_) {
 			ResetMultiplier();
 		}
 		
