@@ -200,9 +200,9 @@ namespace Evsaria {
 					// the origin.
 					Vector3 ballToPull = -pullLocalPosRaw;
 					Vector3 ballToPullDir = ballToPull.normalized;
-					Vector3 pullLocalPos2 = pullLocalPosRaw + ballToPullDir * m_Ball.radius;
+					Vector3 pulledBallLocalPos = pullLocalPosRaw + ballToPullDir * m_Ball.radius;
 
-					Vector3 ballWorldPos = transform.TransformPoint(pullLocalPos2);
+					Vector3 ballWorldPos = transform.TransformPoint(pulledBallLocalPos);
 					pullWorldPos = transform.TransformPoint(pullLocalPosRaw);
 					Vector3 ballWorldDir = transform.TransformDirection(ballToPullDir);
 
