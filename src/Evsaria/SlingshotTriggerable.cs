@@ -45,7 +45,7 @@ namespace Evsaria {
 		protected override void Update() {
 			base.Update();
 
-			bool zoomCheck = m_BallInRangeRefCount > 0;
+			bool isBallInRange = m_BallInRangeRefCount > 0;
 
 			switch (m_State) {
 			case State.OffBelow:
@@ -61,7 +61,7 @@ namespace Evsaria {
 				}
 				break;
 			case State.Deployed:
-				if (zoomCheck || m_IsPlayerControlled) {
+				if (isBallInRange || m_IsPlayerControlled) {
 					ChangeState(State.CountingDown);
 				}
 				else {
@@ -73,7 +73,7 @@ namespace Evsaria {
 				break;
 			case State.CountingDown:
 				//Check ball position
-				if (!zoomCheck && !m_IsPlayerControlled && gameObject.layer == LayerMask.NameToLayer("Slingshot")) {
+				if (!isBallInRange && !m_IsPlayerControlled && gameObject.layer == LayerMask.NameToLayer("Slingshot")) {
 					ChangeState(State.Deployed);
 				}
 				else {
