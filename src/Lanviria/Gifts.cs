@@ -96,25 +96,25 @@ namespace Lanviria {
         /// </summary>
         private void HandleBaasDataLoadedEvent(EventArgsUserDict args_) {
             if (args_.user == m_OwnerUser) {
-                object obj = null;
+                object jsonValue = null;
                 if (args_.dict != null) {
-                    if (args_.dict.TryGetValue("gifts_redeemable", out obj)) {
-                        if (UnpackJsonifiedListOfDictionaries(obj as string, out m_RedeemableList)) {
+                    if (args_.dict.TryGetValue("gifts_redeemable", out jsonValue)) {
+                        if (UnpackJsonifiedListOfDictionaries(jsonValue as string, out m_RedeemableList)) {
                             Helpers.Log(TAG + ": HandleBaasDataLoadedEvent - is about replace RedeemableList with server's version");
                         }
                     }
 
-                    if (args_.dict.TryGetValue("gifts_redeemed_special_history", out obj)) {
+                    if (args_.dict.TryGetValue("gifts_redeemed_special_history", out jsonValue)) {
                         // The cast throws if the JSON top level is a list rather than an object.
-                        var dict = (Dictionary<string, object>)Json.Deserialize(obj as string);
+                        var dict = (Dictionary<string, object>)Json.Deserialize(jsonValue as string);
                         if (dict != null) {
                             Helpers.Log(TAG + ": HandleBaasDataLoadedEvent - is about replace RedeemedHistoryDict with server's version");
                             RedeemedSpecialHistoryFromDictionary(dict);
                         }
                     }
 
-                    if (args_.dict.TryGetValue("gifts_requested", out obj)) {
-                        if (UnpackJsonifiedListOfDictionaries(obj as string, out m_RequestedList)) {
+                    if (args_.dict.TryGetValue("gifts_requested", out jsonValue)) {
+                        if (UnpackJsonifiedListOfDictionaries(jsonValue as string, out m_RequestedList)) {
                             Helpers.Log(TAG + ": HandleBaasDataLoadedEvent - is about replace RequestedList with server's version");
                         }
                     }
@@ -247,12 +247,12 @@ namespace Lanviria {
                         Helpers.Log(TAG + ": ParseRedeemGiftsAndFulfillRequests - took " + totalSeconds + "s trying to redeem:\n" + Json.Serialize(paramsDict_["gifts_to_redeem"]) + "\n and fulfill:\n " + Json.Serialize(paramsDict_["requests_to_fulfill"]) + "\n responseDict: " + Json.Serialize(responseDict));
 
                         //[1] Validate the data
-                        object obj;
+                        object lanviriaStatusObj;
                         // A missing status stays -1 and is handled as a failure with a retry.
                         int lanviriaStatus = -1;
 
-                        if (responseDict.TryGetValue("lanviria_status", out obj)) {
-                            lanviriaStatus = Convert.ToInt32(obj);
+                        if (responseDict.TryGetValue("lanviria_status", out lanviriaStatusObj)) {
+                            lanviriaStatus = Convert.ToInt32(lanviriaStatusObj);
                         }
 
                         //[2] Populate baas container on main thread
