@@ -168,16 +168,16 @@ namespace Lanviria
                         // flights.
                         m_TweenPosition = TweenPosition.Begin(m_IconSprite.gameObject, m_Duration, destPos);
                         m_TweenPosition.method = UITweener.Method.EaseInOut;
-                        var oef1 = new EventDelegate(this, "OnFlightComplete");
+                        var flightCompleteDelegate = new EventDelegate(this, "OnFlightComplete");
                         m_TweenPosition.onFinished.Clear();
-                        m_TweenPosition.onFinished.Add(oef1);
+                        m_TweenPosition.onFinished.Add(flightCompleteDelegate);
 
                         // Scale up
                         TweenScale tsUp = TweenScale.Begin(m_IconSprite.gameObject, m_Duration * 0.5f, Vector3.one * 2);
                         tsUp.method = UITweener.Method.EaseIn;
-                        var oef2 = new EventDelegate(this, "OnScaleUpComplete");
+                        var scaleUpCompleteDelegate = new EventDelegate(this, "OnScaleUpComplete");
                         tsUp.onFinished.Clear();
-                        tsUp.onFinished.Add(oef2);
+                        tsUp.onFinished.Add(scaleUpCompleteDelegate);
                         break;
 
                     // Starts at the 2x scale reached by the scale-up. Update keeps correcting the
