@@ -144,8 +144,8 @@ namespace Lanviria
                             // The duration is in milliseconds, e.g. a start of 12:00:00 with dur
                             // 300000 becomes due at 12:05:00 UTC.
                             DateTime regenDoneDateTime = m_StartRegenDateTime.AddMilliseconds(m_RegenDuration);
-                            TimeSpan timeSpan = regenDoneDateTime - DateTime.UtcNow;
-                            if (timeSpan <= TimeSpan.Zero)
+                            TimeSpan timeRemaining = regenDoneDateTime - DateTime.UtcNow;
+                            if (timeRemaining <= TimeSpan.Zero)
                             {
                                 /// Regen time is done.  Let's try to update the server!
                                 ParseDoRegenEnergy();
