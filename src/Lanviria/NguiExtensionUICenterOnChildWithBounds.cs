@@ -18,21 +18,21 @@ namespace Lanviria
 				Vector4 finalClipRegion = panel.finalClipRegion;
 				Vector3 localPosition = this.mCenteredObject.transform.localPosition;
 				Bounds endBounds = NGUIMath.CalculateRelativeWidgetBounds(panel.transform);
-				Bounds b = new Bounds(localPosition, new Vector3(finalClipRegion.z, finalClipRegion.w));
+				Bounds clipBounds = new Bounds(localPosition, new Vector3(finalClipRegion.z, finalClipRegion.w));
 				// ConstrainRect returns the shift that pulls the clip-sized rect back inside the
 				// content; adding it keeps the panel from scrolling past the ends.
-				Vector3 b2 = NGUIMath.ConstrainRect(b.min, b.max, endBounds.min, endBounds.max);
-				Vector3 vector = localPosition + b2;
+				Vector3 constrainOffset = NGUIMath.ConstrainRect(clipBounds.min, clipBounds.max, endBounds.min, endBounds.max);
+				Vector3 offset = localPosition + constrainOffset;
 				if(isBoundW && !isBoundH)
 				{
-					vector =new Vector3(vector.x,0,vector.z);
+					offset =new Vector3(offset.x,0,offset.z);
 				}
 				else if(!isBoundW && isBoundH)
 				{
-					vector =new Vector3(0,vector.y,vector.z);
+					offset =new Vector3(0,offset.y,offset.z);
 				}
 				// The panel moves opposite to the item, hence the negated offset.
-				SpringPanel.Begin(this.mScrollView.panel.cachedGameObject, -vector, 8f).onFinished = onFinished;
+				SpringPanel.Begin(this.mScrollView.panel.cachedGameObject, -offset, 8f).onFinished = onFinished;
 			}
 			else
 			{
