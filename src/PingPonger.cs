@@ -48,7 +48,7 @@ public class PingPonger : MonoBehaviour
         m_Theta += m_Rate * Time.deltaTime;
 
         // Keep it positive
-        float theta2Pi = (float)(2.0f * Mathf.PI);
+        float theta2Pi = 2.0f * Mathf.PI;
         // Wraps theta into 0..2π. A parameter of 0.5 starts theta at π/2, where cos is 0, so the
         // object starts at the midpoint.
         if (m_Theta > theta2Pi)
@@ -60,7 +60,7 @@ public class PingPonger : MonoBehaviour
         float cosineValue = Mathf.Cos(m_Theta);
 
         // Reposition from -1 to 1 to 0 to 1
-        float cos10 = (float)(cosineValue + 1.0f) * 0.5f;
+        float cos10 = (cosineValue + 1.0f) * 0.5f;
 
         // Use the fraction to scale the connection vector
         Vector3 cvScaled = cos10 * m_ConnectionVector;

@@ -64,7 +64,7 @@ namespace Lanviria
         // add the required hinge joint
         m_Joint = GetComponent<HingeJoint2D>();
         if (!m_Joint) {
-          m_Joint = gameObject.AddComponent<HingeJoint2D>() as HingeJoint2D;
+          m_Joint = gameObject.AddComponent<HingeJoint2D>();
         }
 
         // Pins the hinge at the current world position. Start replaces this when an ancestor body
