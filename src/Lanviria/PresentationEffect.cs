@@ -140,12 +140,12 @@ namespace Lanviria
 			float animationDuration = -1;
 			// Longest running part in seconds, returned so callers can wait; -1 means there is
 			// nothing to wait for.
-			float epilepsyTime = -1;
+			float effectDuration = -1;
 			
 			if (m_Animations.Length == 0 && m_Sounds.Length == 0 && m_Particles.Length == 0)
 			{
 				Helpers.LogError("PresentationEffect Error: no Animations, Sounds or Particles on gob '" + gameObject.name + "'");
-				return epilepsyTime;
+				return effectDuration;
 			}
 			else
 			{			
@@ -178,9 +178,9 @@ namespace Lanviria
 						}
 
 						// Particle time plus delay, as for animations; a duration of -1 adds nothing.
-						if (m_Particles[i].duration >= 0 && epilepsyTime < m_Particles[i].duration + m_Delay)
+						if (m_Particles[i].duration >= 0 && effectDuration < m_Particles[i].duration + m_Delay)
 						{
-							epilepsyTime = m_Particles[i].duration + m_Delay;
+							effectDuration = m_Particles[i].duration + m_Delay;
 						}
 					}
 					else
@@ -245,9 +245,9 @@ namespace Lanviria
 						// Remaining clip time plus delay; a 2 s clip at 0.25 with a 1 s delay
 						// gives 2.5 s.
 						animationDuration = m_Animations[i].animationClip.length * (1f - m_StartPercent) + m_Delay;
-						if (epilepsyTime < animationDuration)
+						if (effectDuration < animationDuration)
 						{
-							epilepsyTime = animationDuration;
+							effectDuration = animationDuration;
 						}
 					}
 					else
@@ -262,16 +262,16 @@ namespace Lanviria
 				}
 				if (m_PlayForever == false)
 				{
-					StartCoroutine(WaitUntilEffectsFinish(epilepsyTime));
+					StartCoroutine(WaitUntilEffectsFinish(effectDuration));
 				}
 				else
 				{
 					// Looping effects never finish by themselves; only Halt ends them.
-					epilepsyTime = -1f;
+					effectDuration = -1f;
 				}
 			}
 			
-			return epilepsyTime;
+			return effectDuration;
 		}
 		
 		private IEnumerator DelayEffects(float delay_)
@@ -490,8 +490,8 @@ namespace Lanviria
 			
 			PresentationEffect[] effectsArray = gob_.GetComponentsInChildren<PresentationEffect>(true);
 			
-			float epilepsyTime = 0.0f;
-			float maxEpilepsyTime = 0.0f;
+			float effectDuration = 0.0f;
+			float maxEffectDuration = 0.0f;
 			var trimmedLowercaseEffectTag = String.IsNullOrEmpty(effectTag_) ? null : effectTag_.ToLower();
 			
 			string curLowercaseEffectTag = null;
@@ -501,15 +501,15 @@ namespace Lanviria
 				curLowercaseEffectTag = String.IsNullOrEmpty(effectsArray[i].effectTag) ? null : effectsArray[i].effectTag.ToLower();
 				if (trimmedLowercaseEffectTag == null || curLowercaseEffectTag == trimmedLowercaseEffectTag)
 				{
-					epilepsyTime = effectsArray[i].Trigger(playWhilePaused_, delay_);
-					if (epilepsyTime > maxEpilepsyTime)
+					effectDuration = effectsArray[i].Trigger(playWhilePaused_, delay_);
+					if (effectDuration > maxEffectDuration)
 					{
-						maxEpilepsyTime = epilepsyTime;
+						maxEffectDuration = effectDuration;
 					}
 				}
 			}
 			
-			return maxEpilepsyTime;
+			return maxEffectDuration;
 		}
 		
 		public static void HaltAll(GameObject gob_)
