@@ -37,8 +37,7 @@ namespace Lanviria
     // Methods (Public)
     //---------------------------------------------------------------------//
     public static LeaderboardEntry Create() 
-    { LeaderboardEntry entry = new LeaderboardEntry();
-      return entry;
+    { return new LeaderboardEntry();
     }
 
     public static LeaderboardEntry Create(string baasId_, int score_) 
