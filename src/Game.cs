@@ -706,9 +706,9 @@ public class Game : MonoBehaviour
 	//--------------------------------------------------------------------------
 	protected void HandleCollectPinsGoalMetEvent(EventArgsInt args_)
 	{
-		// The collector bucket prompt fires only when the goal event carries 1, and never once
+		// The collector bucket prompt fires only when the goal met is Green, and never once
 		// game over has begun.
-		if (Level.instance.isFtueCollectorBuckets && !isGameOver && args_.i == 1)
+		if (Level.instance.isFtueCollectorBuckets && !isGameOver && args_.i == (int)GoalCollectPins.GoalPinStyle.Green)
 		{
 			SafeSendEvent<EventArgsInt>(ExplainCollectorBucketsEvent, args_);
 		}

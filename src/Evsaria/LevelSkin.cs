@@ -118,9 +118,9 @@ namespace Evsaria
                 return;
             }
 
-            // Only a value of 1 opens a bucket, and it is always spec 0. Any other value is
+            // Only the Green goal opens a bucket, and it is always spec 0. Any other value is
             // ignored.
-            if (1 == args_.i)
+            if ((int)GoalCollectPins.GoalPinStyle.Green == args_.i)
             {
                 // Open largest bucket
                 TriggerBucketOpenFx(0);
