@@ -592,7 +592,7 @@ public class Main : MonoBehaviour
     public void DisableScreenSleepTimeout()
     {
         // Disable the screen from timing out, but don't bother records the old value as its a singleton
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
     /// <summary>
     /// The delay is in scaled time, so with Time.timeScale at 0 the timeout is never restored.

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Screen: the screen size (host-set, default 640 x 1136) and the sleep
-// timeout setting.
+// timeout setting, with UnityEngine.SleepTimeout's value for it.
 // Host: Screen.SetResolution(width, height, fullscreen).
 namespace UnityEngine
 {
@@ -19,5 +19,10 @@ namespace UnityEngine
             s_Width = width;
             s_Height = height;
         }
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
     }
 }
