@@ -53,6 +53,7 @@ public class MiscTests : World
             main.gameObject.SendMessage("OnApplicationFocus", false);
             main.gameObject.SendMessage("OnApplicationFocus", true);
             Assert.Equal(2, entered);
+            Assert.True(RunUntil(() => ((System.Collections.ICollection)GetField(NetErrorSystem.instance, "m_Errors")).Count == 2));
             RetryWhenTheNetworkIsBack();
             Assert.True(RunUntil(() => community.lastRefreshDateTime > communityAt && config.lastLevelSpecOverridesRefreshDateTime > specsAt));
         }
